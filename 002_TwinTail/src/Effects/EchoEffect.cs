@@ -1,0 +1,68 @@
+using System;
+using System.Collections.Generic;
+
+namespace TwinTail.Effects
+{
+    public sealed class EchoEffect : Effect
+    {
+        private Queue<float[]> delayData;
+        private uint delaySize;
+
+        public readonly int Delay;
+        public readonly float FeedbackGain;
+        public readonly float WetDryMix;
+
+        /// <summary>
+        /// delaySize is the delay in bytes per second × Delay / 1000, e.g. 176400 × 500 / 1000 =
+        /// 88200.
+        /// </summary>
+        protected internal sealed override void OnLockForProcess(LockedForProcessParameters[] inputParameters, LockedForProcessParameters[] outputParameters)
+        {
+            WaveFormat format;
+            uint delaySize;
+            var param = inputParameters[0];
+            format = param.Format;
+            uint maxFrame = (uint)param.MaxFrameCount;
+            delaySize = (uint)((format.BitsPerSample * format.Channels * format.SamplesPerSecond / 8) * Delay) / 1000;
+            this.delaySize = delaySize;
+            // The initial capacity allows delaySize / MaxFrameCount blocks plus a margin of ten.
+            this.delayData = new Queue<float[]>((int)(delaySize / maxFrame) + 10);
+        }
+
+        /// <summary>
+        /// Each block is stored as a copy; once more than delaySize / (frames × channels) blocks
+        /// are queued, the oldest one is mixed back in.
+        /// </summary>
+        protected internal sealed override void OnDoProcess(float[] data, uint frames, uint channels)
+        {
+            float[] queueData;
+            float[] cache = new float[data.Length];
+            data.CopyTo(cache, 0);
+            this.delayData.Enqueue(cache);
+            if ((uint)this.delayData.Count > this.delaySize / (frames * channels))
+            {
+                queueData = this.delayData.Dequeue();
+            }
+            else
+            {
+                // Until the queue is full, a silent block is used, so the echo starts only after
+                // the delay.
+                queueData = new float[data.Length];
+            }
+            int i = 0;
+            if (0 < data.Length)
+            {
+                do
+                {
+                    // The sum is scaled by WetDryMix / (FeedbackGain + 1), so full-scale input
+                    // plus a full-scale echo stays within WetDryMix.
+                    data[i] = (float)(((queueData[i] * this.FeedbackGain) + data[i]) * (float)(WetDryMix / (FeedbackGain + 1.0f)));
+                    i = i + 1;
+                }
+                while (i < data.Length);
+            }
+            return;
+        }
+
+    }
+}

@@ -1,0 +1,66 @@
+namespace TwinTail.Effects
+{
+    public sealed class FadeEffect : Effect
+    {
+        private Voice voice;
+        public uint FadeStart;
+        public uint FadeEnd;
+        public float FadeStartGain;
+        public float FadeEndGain;
+
+        public Voice Voice
+        {
+            get
+            {
+                return this.voice;
+            }
+            private set
+            {
+                this.voice = value;
+            }
+        }
+
+        /// <summary>
+        /// Applies one gain to the whole block, chosen from the voice's Times value.
+        /// </summary>
+        protected internal sealed override void OnDoProcess(float[] data, uint frames, uint channels)
+        {
+            int num;
+            uint currentTime = this.voice.Times;
+            uint defautEnd = this.FadeEnd;
+            float rate;
+            // Before FadeStart the start gain is used, after FadeEnd the end gain, and in between
+            // a linear blend, e.g. start 0, end 1000, time 250 gives a quarter of the way from the
+            // start gain to the end gain.
+            if (defautEnd < currentTime)
+            {
+        	    rate = (float)this.FadeEndGain;
+            }
+            else
+            {
+                uint defautStart = this.FadeStart;
+                if (currentTime < defautStart)
+                {
+                    rate = (float)this.FadeStartGain;
+                }
+                else
+                {
+                    // If FadeStart equals FadeEnd and the time equals both, the divisor is zero.
+                    rate = (float)(this.FadeEndGain - this.FadeStartGain) / (float)(defautEnd - defautStart) * (float)(currentTime - defautStart) + this.FadeStartGain;
+                }
+            }
+            float damp = rate;
+            num = data.Length;
+            int i = 0;
+            if (0 < num)
+            {
+                do
+                {
+                    data[i] = (float)(data[i] * damp);
+                    i++;
+                } while (i < num);
+            }
+            return;
+        }
+    }
+}

@@ -289,13 +289,13 @@ namespace Nonlinear.TorroTro
                 if (direction == Direction.Left)
                 {
                     myScene.EnemyShots.Add(new ParabolicApple(X - 12, Y, aimVx, aimVy, Direction.Left,
-                                                              p0 > 0 ? ShotType.BigApple : ShotType.SmallApple));
+                                                              p0 > 0 ? ShotType.Apple : ShotType.GreenApple));
                 }
                     // ReSharper disable once SwitchStatementMissingSomeCases
                 else if (direction == Direction.Right)
                 {
                     myScene.EnemyShots.Add(new ParabolicApple(X + 12, Y, aimVx, aimVy, Direction.Right,
-                                                              p0 > 0 ? ShotType.BigApple : ShotType.SmallApple));
+                                                              p0 > 0 ? ShotType.Apple : ShotType.GreenApple));
                 }
             }
         }

@@ -207,13 +207,13 @@ namespace Nonlinear.TorroTro
                                 Base.SEVolume -= (byte)(Base.SEVolume > 0 ? 1 : 0);
                                 Base.SetSEVolume();
                                 // Plays a sound so the new SE level can be heard.
-                                Base.PostMessage(Base.WindowHandle, (uint)UserInterfaceMessages.USER_SE3, (IntPtr)0, (IntPtr)0);
+                                Base.PostMessage(Base.WindowHandle, Base.UM_PLAYSEJUMP, (IntPtr)0, (IntPtr)0);
                             }
                             else if (keyManager.KeyPressed(Keys.Right, 2, 10, 1))
                             {
                                 Base.SEVolume += (byte)(Base.SEVolume < 100 ? 1 : 0);
                                 Base.SetSEVolume();
-                                Base.PostMessage(Base.WindowHandle, (uint)UserInterfaceMessages.USER_SE3, (IntPtr)0, (IntPtr)0);
+                                Base.PostMessage(Base.WindowHandle, Base.UM_PLAYSEJUMP, (IntPtr)0, (IntPtr)0);
                             }
                             else if (keyManager.KeyPressedOnce(Keys.Return)) isInMenu = false;
                             break;

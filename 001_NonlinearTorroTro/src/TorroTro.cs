@@ -10,9 +10,6 @@ namespace Nonlinear.TorroTro {
 	enum Background {
 		Cave1, Cave2, Forest, Sky
 	}
-	enum ConfigIndex {
-		AdjustBGM, AdjustSE, SwitchFPS, AdjustKeys, Reset, Exit
-	}
 	enum CursorIndex {
 		Start, Continue, Config, Exit
 	}
@@ -46,9 +43,6 @@ namespace Nonlinear.TorroTro {
 	}
 	enum JockoState {
 		Idle, Walking, Dashing, Jumping, Landing, Attacking, Hurt, Dying
-	}
-	enum KeyConfigIndex {
-		Dash, Jump, Attack, Shoot, ShootP, MoveLeft, MoveRight, Enter, Pause, Exit
 	}
 	enum ShotState {
 		FlyingStraight, Dropping, FlyingParabolic, Breaking

@@ -210,15 +210,15 @@ namespace Nonlinear.TorroTro
 			BGMVolume = Fps;
 			SEVolume = Fps;
 			FPSFlag = 1;
-            KeyAssignmentList[(int)Config.AttackButton] = Keys.ShiftKey;
-            KeyAssignmentList[(int)Config.SummonButton] = Keys.Space;
-            KeyAssignmentList[(int)Config.JumpButton] = Keys.Z;
-            KeyAssignmentList[(int)Config.DownButton] = Keys.X;
-            KeyAssignmentList[(int)Config.UpButton] = Keys.Up;
-            KeyAssignmentList[(int)Config.LeftButton] = Keys.Left;
-            KeyAssignmentList[(int)Config.RightButton] = Keys.Right;
-            KeyAssignmentList[(int)Config.SitButton] = Keys.Down;
-            KeyAssignmentList[(int)Config.MenuButton] = Keys.Escape;
+            KeyAssignmentList[(int)KeyConfigIndex.Dash] = Keys.ShiftKey;
+            KeyAssignmentList[(int)KeyConfigIndex.Jump] = Keys.Space;
+            KeyAssignmentList[(int)KeyConfigIndex.Attack] = Keys.Z;
+            KeyAssignmentList[(int)KeyConfigIndex.Shoot] = Keys.X;
+            KeyAssignmentList[(int)KeyConfigIndex.ParabolicShoot] = Keys.Up;
+            KeyAssignmentList[(int)KeyConfigIndex.MoveLeft] = Keys.Left;
+            KeyAssignmentList[(int)KeyConfigIndex.MoveRight] = Keys.Right;
+            KeyAssignmentList[(int)KeyConfigIndex.Enter] = Keys.Down;
+            KeyAssignmentList[(int)KeyConfigIndex.Pause] = Keys.Escape;
 		}
 
 		/// <summary>
@@ -502,7 +502,7 @@ namespace Nonlinear.TorroTro
                         if (currentBGM != null)
                         {
                             streamBGM = new TwinTail.StreamVoice(device, BGMDirectory + currentBGM.Filepath);
-                            streamBGM.LoopType = TwinTail.LoopType.Partial;
+                            streamBGM.LoopType = TwinTail.LoopType.Loop;
                             // Playback loops back to the BGM's LoopStart position instead of the
                             // beginning. The number in each file name matches the one passed to
                             // its constructor (for example 1633712 for the title track).

@@ -34,13 +34,13 @@ namespace TwinTail
             AudioBuffer buffer = new AudioBuffer();
             succeed = true;
             data = this.audioData;
-            // When the request reaches the end, succeed becomes false and the remaining length is
-            // shortened by one byte.
+            // When the request reaches the end, succeed becomes false and the rest of the data is
+            // returned.
             if (data.Length <= start + length)
             {
                 succeed = false;
                 data = this.audioData;
-                length = data.Length - start - 1;
+                length = data.Length - start;
                 // A zero remaining length returns an empty buffer and leaves Position unchanged.
                 if (length == 0)
                     return buffer;

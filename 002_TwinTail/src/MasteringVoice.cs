@@ -5,6 +5,14 @@ namespace TwinTail
 {
     public class MasteringVoice : Voice
     {
+        internal unsafe MasteringVoice(AudioDevice device)
+        {
+            IntPtr masteringVoice;
+            FAudio.Check(FAudio.FAudio_CreateMasteringVoice(device.engine, &masteringVoice, 0, 0, 0, 0, null), "CreateMasteringVoice");
+            this.device = device;
+            this.baseVoice = masteringVoice;
+        }
+
         /// <summary>
         /// The isDisposed check makes a repeated call do nothing; the callback object is deleted
         /// once and its pointer cleared.

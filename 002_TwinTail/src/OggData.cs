@@ -1,8 +1,20 @@
+using System.IO;
+
 namespace TwinTail
 {
     public sealed class OggData : AudioData
     {
         private bool isDisposed;
+
+        public OggData(Stream stream)
+        {
+            this.Initialize(new OggDecodeStream(stream));
+        }
+
+        public OggData(string path)
+            : this(File.OpenRead(path))
+        {
+        }
 
         /// <summary>
         /// Reads the whole decoded stream into memory and then closes it.

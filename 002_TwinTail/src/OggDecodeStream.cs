@@ -113,6 +113,10 @@ namespace TwinTail
 
         public override long Position
         {
+            get
+            {
+                return this.GetPosition();
+            }
             set
             {
                 this.Seek(value, SeekOrigin.Begin);
@@ -126,9 +130,8 @@ namespace TwinTail
             if (0 < count)
             {
                 int readResult;
-                // Turns the pointer into an int address for ov_read; offset is in bytes, so 100
-                // gives buffer+100.
-                int destPtr = offset + (int)buffer;
+                // Offsets the pointer for ov_read; offset is in bytes, so 100 gives buffer+100.
+                byte* destPtr = buffer + offset;
                 do
                 {
                     // Arguments after the length ask for little-endian, 16-bit (2 bytes per

@@ -13,6 +13,17 @@ namespace TwinTail
         public int LoopBegin;
         public int LoopEnd;
         public LoopType LoopType;
+
+        public StreamVoice(AudioDevice device, string path)
+            : this(device, Util.GetAudioData(path))
+        {
+        }
+
+        private StreamVoice(AudioDevice device, AudioData data)
+            : base(device, data.Format)
+        {
+            this.playBuffer = new AudioBufferSeeker(data);
+        }
         
 
         /// <summary>

@@ -1,3 +1,5 @@
+using System;
+
 namespace TwinTail
 {
     /// <summary>
@@ -39,6 +41,16 @@ namespace TwinTail
         }
 
         #endregion
+
+        public unsafe SubmixVoice(AudioDevice device, int inputChannels, uint inputSampleRate)
+        {
+            IntPtr submixVoice;
+            FAudio.Check(FAudio.FAudio_CreateSubmixVoice(device.engine, &submixVoice, (uint)inputChannels, inputSampleRate, 0, 0, IntPtr.Zero, null), "CreateSubmixVoice");
+            this.device = device;
+            this.baseVoice = submixVoice;
+            this.InputChannels = inputChannels;
+            this.InputSampleRate = inputSampleRate;
+        }
 
         #region Statistic Field
         /// <summary>

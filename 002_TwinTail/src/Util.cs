@@ -28,9 +28,8 @@ namespace TwinTail
                 }
                 else if (first[0] == 'O' && first[1] == 'g')
                 {
-                    // Moves back three bytes, not four, so the stream ends up one byte past its
-                    // start.
-                    stream.Seek(-3, SeekOrigin.Current);
+                    // Moves back over the four bytes just read so OggData starts at the Ogg header.
+                    stream.Seek(-4, SeekOrigin.Current);
                     return new OggData(stream);
                 }
                 throw new ArgumentException("ファイルが不正です");

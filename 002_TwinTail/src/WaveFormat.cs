@@ -44,7 +44,7 @@ namespace TwinTail
             format.BitsPerSample = (short)*(ushort*)((byte*)pformat + 14);
             format.BlockAlignment = (short)*(ushort*)((byte*)pformat + 12);
             format.Channels = (short)*(ushort*)((byte*)pformat + 2);
-            format.FormatTag = (WaveFormatTag)*(ushort*)(pformat);
+            format.FormatTag = (WaveFormatTag)(*(ushort*)(pformat));
             format.SamplesPerSecond = *(int*)((byte*)pformat + 4);
             return format;
         }

@@ -13,6 +13,16 @@ namespace TwinTail.Effects
         public readonly float WetDryMix;
 
         /// <summary>
+        /// delay はミリ秒。
+        /// </summary>
+        public EchoEffect(int delay, float feedbackGain, float wetDryMix)
+        {
+            this.Delay = delay;
+            this.FeedbackGain = feedbackGain;
+            this.WetDryMix = wetDryMix;
+        }
+
+        /// <summary>
         /// delaySize is the delay in bytes per second × Delay / 1000, e.g. 176400 × 500 / 1000 =
         /// 88200.
         /// </summary>

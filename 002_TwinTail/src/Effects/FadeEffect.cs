@@ -8,6 +8,11 @@ namespace TwinTail.Effects
         public float FadeStartGain;
         public float FadeEndGain;
 
+        public FadeEffect(Voice voice)
+        {
+            this.Voice = voice;
+        }
+
         public Voice Voice
         {
             get

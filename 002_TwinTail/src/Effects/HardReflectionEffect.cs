@@ -5,6 +5,12 @@ namespace TwinTail.Effects
         float[] reverbData;
         public readonly float ReflectionRate;
 
+        public HardReflectionEffect(float reflectionRate)
+        {
+            this.ReflectionRate = reflectionRate;
+            this.reverbData = new float[0];
+        }
+
         /// <summary>
         /// Keeps a running state in which each sample adds ReflectionRate times the previous state
         /// at the same index.

@@ -14,6 +14,17 @@ namespace TwinTail.Effects
         public readonly float B1;
         public readonly float B2;
 
+        public IIRFilterEffect(float a1, float a2, float b0, float b1, float b2)
+        {
+            this.A1 = a1;
+            this.A2 = a2;
+            this.B0 = b0;
+            this.B1 = b1;
+            this.B2 = b2;
+            this.A = new float[] { a1, a2 };
+            this.B = new float[] { b0, b1, b2 };
+        }
+
         /// <summary>
         /// Sizes the copy buffer to the largest block; OnDoProcess resizes it when the block length
         /// differs.
@@ -42,6 +53,8 @@ namespace TwinTail.Effects
                 {
                     k = 0;
                     m = dataLength0;
+                    // Each output starts from zero; the input sample is held in buffer.
+                    data[dataLength0] = 0;
                     do
                     {
                         // Terms before the start of the block are skipped, so the history starts

@@ -144,11 +144,10 @@ namespace TwinTail
         {
             Voice voice = (Voice)GCHandle.FromIntPtr(callback->voice).Target;
             SourceVoice source = voice as SourceVoice;
-            if (source != null)
+            if (source == null || source.BufferPlayed())
             {
-                source.BufferPlayed();
+                voice.OnBufferEnd(context);
             }
-            voice.OnBufferEnd(context);
         }
 
         static void PassStart(VoiceCallBack* callback, uint bytesRequired)

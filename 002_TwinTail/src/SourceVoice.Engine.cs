@@ -9,6 +9,10 @@ namespace TwinTail
         /// エンジンに渡して、まだバッファ終了の来ていないバッファ (渡した順)。
         /// </summary>
         private readonly Queue<AudioBuffer> submitted = new Queue<AudioBuffer>();
+        /// <summary>
+        /// 捨てたバッファの数。そのバッファ終了はボイスには届けない (再生し終えたのではないので)。
+        /// </summary>
+        private int flushed;
 
         /// <summary>
         /// format のソースボイスをエンジンに作る。出力はマスタリングボイス。
@@ -57,14 +61,21 @@ namespace TwinTail
         }
 
         /// <summary>
-        /// バッファ終了のたびに (ボイスの OnBufferEnd より前に) 呼ばれ、いちばん古いバッファの固定を外す。
+        /// バッファ終了のたびに呼ばれ、いちばん古いバッファの固定を外す。再生し終えたバッファなら true
+        /// (ボイスの OnBufferEnd に届ける)、捨てたバッファなら false。
         /// </summary>
-        internal void BufferPlayed()
+        internal bool BufferPlayed()
         {
             lock (this.submitted)
             {
                 if (this.submitted.Count > 0)
                     this.submitted.Dequeue().Unlock();
+                if (this.flushed > 0)
+                {
+                    this.flushed--;
+                    return false;
+                }
+                return true;
             }
         }
 
@@ -81,11 +92,15 @@ namespace TwinTail
         }
 
         /// <summary>
-        /// 止めて、再生待ちのバッファを捨てる。
+        /// 止まっているボイスの再生待ちのバッファをすべて捨てる。
         /// </summary>
         protected unsafe void FlushSourceBuffers()
         {
-            FAudio.Check(FAudio.FAudioSourceVoice_FlushSourceBuffers(this.voice), "FlushSourceBuffers");
+            lock (this.submitted)
+            {
+                this.flushed = this.submitted.Count;
+                FAudio.Check(FAudio.FAudioSourceVoice_FlushSourceBuffers(this.voice), "FlushSourceBuffers");
+            }
         }
 
         /// <summary>

@@ -1,0 +1,229 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using TwinTail;
+using TwinTail.Effects;
+using Xunit;
+
+namespace TwinTail.Tests
+{
+    /// <summary>
+    /// Plays through FAudio; SDL's disk driver writes what the engine plays (32-bit float,
+    /// stereo, 48000 Hz), which these tests measure.
+    /// </summary>
+    public class EngineTests
+    {
+        const int Rate = 48000;
+
+        static float[] Capture(Action<AudioDevice> play)
+        {
+            AudioDevice.ReleaseAudioDevice();
+            string file = Path.GetTempFileName();
+            Environment.SetEnvironmentVariable("SDL_AUDIODRIVER", "disk");
+            Environment.SetEnvironmentVariable("SDL_DISKAUDIOFILE", file);
+            try
+            {
+                play(AudioDevice.GetAudioDevice());
+            }
+            finally
+            {
+                AudioDevice.ReleaseAudioDevice();
+                Environment.SetEnvironmentVariable("SDL_AUDIODRIVER", "dummy");
+            }
+            byte[] bytes = File.ReadAllBytes(file);
+            File.Delete(file);
+            float[] left = new float[bytes.Length / 8];
+            for (int i = 0; i < left.Length; i++)
+                left[i] = BitConverter.ToSingle(bytes, i * 8);
+            return left;
+        }
+
+        /// <summary>Seconds of 10 ms windows whose peak is above 0.05.</summary>
+        static double Sounding(float[] samples, int from = 0, int to = int.MaxValue)
+        {
+            int windows = 0;
+            for (int w = from; w + Rate / 100 <= Math.Min(to, samples.Length); w += Rate / 100)
+            {
+                float peak = 0;
+                for (int i = w; i < w + Rate / 100; i++)
+                    peak = Math.Max(peak, Math.Abs(samples[i]));
+                if (peak > 0.05f)
+                    windows++;
+            }
+            return windows / 100.0;
+        }
+
+        static float Peak(float[] samples)
+        {
+            float peak = 0;
+            foreach (float v in samples)
+                peak = Math.Max(peak, Math.Abs(v));
+            return peak;
+        }
+
+        static void WaitUntilStopped(SourceVoice voice)
+        {
+            var watch = Stopwatch.StartNew();
+            while (voice.IsPlaying && watch.ElapsedMilliseconds < 3000)
+                Thread.Sleep(5);
+            Assert.False(voice.IsPlaying);
+        }
+
+        // T4: one engine per GetAudioDevice until released, then a new one; a second release does nothing.
+        [Fact]
+        public void AudioDevice_OneEngineUntilReleased()
+        {
+            Environment.SetEnvironmentVariable("SDL_AUDIODRIVER", "dummy");
+            AudioDevice first = AudioDevice.GetAudioDevice();
+            Assert.Same(first, AudioDevice.GetAudioDevice());
+            new SoundVoice(first, DataTests.Data("tone.wav")).Dispose();
+            AudioDevice.ReleaseAudioDevice();
+            AudioDevice.ReleaseAudioDevice();
+            AudioDevice second = AudioDevice.GetAudioDevice();
+            Assert.NotSame(first, second);
+            AudioDevice.ReleaseAudioDevice();
+        }
+
+        // T5: plays once at its volume and stops itself; a forced restart plays it again from the top,
+        // an unforced start while playing is ignored.
+        [Fact]
+        public void SoundVoice_PlaysOnce_ForcedStopRestarts()
+        {
+            double between = 0;
+            float[] played = Capture(device =>
+            {
+                using (var voice = new SoundVoice(device, DataTests.Data("tone.wav")))
+                {
+                    voice.Volume = 0.5f;
+                    voice.IsForcedStop = true;
+                    voice.Start();
+                    var watch = Stopwatch.StartNew();
+                    Thread.Sleep(100);
+                    voice.Start();
+                    between = watch.Elapsed.TotalSeconds;
+                    WaitUntilStopped(voice);
+                    Thread.Sleep(200);
+                    voice.IsForcedStop = false;
+                    voice.Start();
+                    Thread.Sleep(100);
+                    voice.Start();
+                    WaitUntilStopped(voice);
+                    Thread.Sleep(100);
+                }
+            });
+            Assert.InRange(Peak(played), 0.24f, 0.26f);
+            Assert.InRange(Sounding(played), between + 0.2 + 0.2 - 0.04, between + 0.2 + 0.2 + 0.04);
+        }
+
+        // T6: a loop keeps playing past the end until StopLoop; Resume pauses in place, Stop rewinds.
+        [Fact]
+        public void StreamVoice_LoopsUntilStopLoop_ResumeKeepsPlace()
+        {
+            uint paused = 0, afterPause = 0, afterStop = 0;
+            float[] played = Capture(device =>
+            {
+                using (var voice = new StreamVoice(device, DataTests.Data("tone.ogg")))
+                {
+                    voice.LoopType = LoopType.Loop;
+                    voice.Start();
+                    Thread.Sleep(500);
+                    Assert.True(voice.IsPlaying);
+                    voice.StopLoop();
+                    WaitUntilStopped(voice);
+                    Thread.Sleep(200);
+
+                    voice.Start();
+                    Thread.Sleep(100);
+                    voice.Resume();
+                    paused = voice.Times;
+                    Thread.Sleep(100);
+                    afterPause = voice.Times;
+                    voice.Start();
+                    Thread.Sleep(50);
+                    voice.Stop();
+                    voice.Start();
+                    Thread.Sleep(30);
+                    afterStop = voice.Times;
+                    voice.Stop();
+                }
+            });
+            Assert.InRange(paused, 60u, 150u);
+            Assert.Equal(paused, afterPause);
+            Assert.InRange(afterStop, 1u, 60u);
+            // The looping part alone sounds 0.5 s to 0.7 s without a gap.
+            Assert.InRange(Sounding(played, 0, Rate * 7 / 10), 0.5, 0.7);
+        }
+
+        class Probe : Effect
+        {
+        }
+
+        // T7: an effect in the chain gets the float format and the voice's samples in place; a fade
+        // follows its voice's Times.
+        [Fact]
+        public void Effects_ProcessThePlayingVoice()
+        {
+            LockedForProcessParameters locked = null;
+            bool framesMatch = true;
+            float[] halved = Capture(device =>
+            {
+                using (var voice = new SoundVoice(device, DataTests.Data("tone.wav")))
+                {
+                    var probe = new Probe();
+                    probe.LockedForProces += (input, output) => locked = input[0];
+                    probe.DoProcess += (data, frames, channels) =>
+                    {
+                        framesMatch &= data.Length == frames * channels;
+                        for (int i = 0; i < data.Length; i++)
+                            data[i] *= 0.5f;
+                    };
+                    voice.SetEffectChain(probe);
+                    voice.Start();
+                    WaitUntilStopped(voice);
+                    Thread.Sleep(50);
+                }
+            });
+            Assert.Equal(1, locked.Format.Channels);
+            Assert.Equal(32, locked.Format.BitsPerSample);
+            Assert.True(locked.MaxFrameCount > 0);
+            Assert.True(framesMatch);
+            Assert.InRange(Peak(halved), 0.24f, 0.26f);
+
+            float[] faded = Capture(device =>
+            {
+                using (var voice = new StreamVoice(device, DataTests.Data("tone.ogg")))
+                {
+                    voice.SetEffectChain(new FadeEffect(voice) { FadeStart = 0, FadeEnd = 100, FadeStartGain = 1, FadeEndGain = 0 });
+                    voice.Start();
+                    WaitUntilStopped(voice);
+                    Thread.Sleep(50);
+                }
+            });
+            // The 0.2 s tone at 0.5 is above 0.05 only while the gain is above 0.1, the first 90 ms.
+            Assert.InRange(Sounding(faded), 0.06, 0.12);
+        }
+
+        // T8: a submix voice is made in the engine with its input channels and sample rate.
+        [Fact]
+        public void SubmixVoice_MadeWithItsInputFormat()
+        {
+            Environment.SetEnvironmentVariable("SDL_AUDIODRIVER", "dummy");
+            AudioDevice device = AudioDevice.GetAudioDevice();
+            try
+            {
+                using (var submix = new SubmixVoice(device, 1, 22050))
+                {
+                    Assert.Equal(1, submix.InputChannels);
+                    Assert.Equal(22050u, submix.InputSampleRate);
+                    submix.Volume = 0.5f;
+                    Assert.Equal(0.5f, submix.Volume);
+                }
+            }
+            finally
+            {
+                AudioDevice.ReleaseAudioDevice();
+            }
+        }
+    }
+}

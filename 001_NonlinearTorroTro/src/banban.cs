@@ -442,7 +442,10 @@ namespace Nonlinear.TorroTro
 								   // only queues a repaint, so painting happens later on the UI
 								   // thread and not here.
 								   screen.DrawImage(bufferImage, 0, 0);
-								   Invalidate();
+								   // Mono's Windows Forms is not thread-safe (a repaint requested
+								   // from this thread races the paint), so it is requested on the
+								   // UI thread.
+								   if (IsHandleCreated) BeginInvoke(new MethodInvoker(Invalidate));
 							   }));
 
 				Thread.Sleep(fpsManager.SleepTime);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -39,19 +40,27 @@ namespace TwinTail.Tests
             return left;
         }
 
-        /// <summary>Seconds of 10 ms windows whose peak is above 0.05.</summary>
-        static double Sounding(float[] samples, int from = 0, int to = int.MaxValue)
+        /// <summary>Lengths in seconds of the runs of 10 ms windows whose peak is above 0.05.</summary>
+        static List<double> Runs(float[] samples)
         {
+            var runs = new List<double>();
             int windows = 0;
-            for (int w = from; w + Rate / 100 <= Math.Min(to, samples.Length); w += Rate / 100)
+            for (int w = 0; w + Rate / 100 <= samples.Length; w += Rate / 100)
             {
                 float peak = 0;
                 for (int i = w; i < w + Rate / 100; i++)
                     peak = Math.Max(peak, Math.Abs(samples[i]));
                 if (peak > 0.05f)
                     windows++;
+                else if (windows > 0)
+                {
+                    runs.Add(windows / 100.0);
+                    windows = 0;
+                }
             }
-            return windows / 100.0;
+            if (windows > 0)
+                runs.Add(windows / 100.0);
+            return runs;
         }
 
         static float Peak(float[] samples)
@@ -60,6 +69,18 @@ namespace TwinTail.Tests
             foreach (float v in samples)
                 peak = Math.Max(peak, Math.Abs(v));
             return peak;
+        }
+
+        /// <summary>Waits for the engine's next passes over the voice, 10 ms of sound each.</summary>
+        static void WaitPasses(Voice voice, int count)
+        {
+            int passes = 0;
+            VoiceStartEvent counter = (v, bytes) => Interlocked.Increment(ref passes);
+            voice.VoiceProcessingPassStart += counter;
+            var watch = Stopwatch.StartNew();
+            while (passes < count && watch.ElapsedMilliseconds < 3000)
+                Thread.Sleep(1);
+            voice.VoiceProcessingPassStart -= counter;
         }
 
         static void WaitUntilStopped(SourceVoice voice)
@@ -90,7 +111,6 @@ namespace TwinTail.Tests
         [Fact]
         public void SoundVoice_PlaysOnce_ForcedStopRestarts()
         {
-            double between = 0;
             float[] played = Capture(device =>
             {
                 using (var voice = new SoundVoice(device, DataTests.Data("tone.wav")))
@@ -98,22 +118,24 @@ namespace TwinTail.Tests
                     voice.Volume = 0.5f;
                     voice.IsForcedStop = true;
                     voice.Start();
-                    var watch = Stopwatch.StartNew();
-                    Thread.Sleep(100);
+                    WaitPasses(voice, 10);
                     voice.Start();
-                    between = watch.Elapsed.TotalSeconds;
                     WaitUntilStopped(voice);
                     Thread.Sleep(200);
                     voice.IsForcedStop = false;
                     voice.Start();
-                    Thread.Sleep(100);
+                    WaitPasses(voice, 10);
                     voice.Start();
                     WaitUntilStopped(voice);
                     Thread.Sleep(100);
                 }
             });
             Assert.InRange(Peak(played), 0.24f, 0.26f);
-            Assert.InRange(Sounding(played), between + 0.2 + 0.2 - 0.04, between + 0.2 + 0.2 + 0.04);
+            // The forced restart runs on past the 0.2 s sound; the unforced start plays it just once.
+            List<double> runs = Runs(played);
+            Assert.Equal(2, runs.Count);
+            Assert.InRange(runs[0], 0.27, 0.33);
+            Assert.InRange(runs[1], 0.18, 0.22);
         }
 
         // T6: a loop keeps playing past the end until StopLoop; Resume pauses in place, Stop rewinds.
@@ -127,32 +149,33 @@ namespace TwinTail.Tests
                 {
                     voice.LoopType = LoopType.Loop;
                     voice.Start();
-                    Thread.Sleep(500);
+                    WaitPasses(voice, 50);
                     Assert.True(voice.IsPlaying);
                     voice.StopLoop();
                     WaitUntilStopped(voice);
                     Thread.Sleep(200);
 
                     voice.Start();
-                    Thread.Sleep(100);
+                    WaitPasses(voice, 10);
                     voice.Resume();
                     paused = voice.Times;
                     Thread.Sleep(100);
                     afterPause = voice.Times;
                     voice.Start();
-                    Thread.Sleep(50);
+                    WaitPasses(voice, 5);
                     voice.Stop();
                     voice.Start();
-                    Thread.Sleep(30);
+                    WaitPasses(voice, 3);
                     afterStop = voice.Times;
                     voice.Stop();
                 }
             });
-            Assert.InRange(paused, 60u, 150u);
+            Assert.InRange(paused, 90u, 190u);
             Assert.Equal(paused, afterPause);
-            Assert.InRange(afterStop, 1u, 60u);
-            // The looping part alone sounds 0.5 s to 0.7 s without a gap.
-            Assert.InRange(Sounding(played, 0, Rate * 7 / 10), 0.5, 0.7);
+            // Kept, the place would be past paused + 50 ms.
+            Assert.InRange(afterStop, 1u, paused);
+            // The loop sounds on past the 0.2 s data without a gap.
+            Assert.InRange(Runs(played)[0], 0.5, 0.72);
         }
 
         class Probe : Effect
@@ -201,7 +224,7 @@ namespace TwinTail.Tests
                 }
             });
             // The 0.2 s tone at 0.5 is above 0.05 only while the gain is above 0.1, the first 90 ms.
-            Assert.InRange(Sounding(faded), 0.06, 0.12);
+            Assert.InRange(Runs(faded)[0], 0.06, 0.12);
         }
 
         // T8: a submix voice is made in the engine with its input channels and sample rate.

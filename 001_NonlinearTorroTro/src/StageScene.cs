@@ -23,6 +23,7 @@ namespace Nonlinear.TorroTro {
 
 		protected static readonly Font ParameterFont = new Font("", 12f);
 		static readonly Font MessageFont = new Font("", 32f);
+		static Bitmap blackoutBitmap;    // 暗転用画像 (透明度つき)
 
 		protected Jocko       jocko           = Jocko.Instance;
 		protected List<Item>  items           = new List<Item>();
@@ -518,15 +519,19 @@ namespace Nonlinear.TorroTro {
 				return;
 			}
 			// The blackout image is laid over the screen with an opacity of
-			// fadeCount / MAXFADECOUNT.
+			// fadeCount / MAXFADECOUNT. The opacity applies to an image with an alpha channel
+			// only, so an ARGB copy of it is drawn.
+			if (blackoutBitmap == null) {
+				blackoutBitmap = new Bitmap(Base.BlackoutBitmap);
+			}
 			ImageAttributes attributes = new ImageAttributes();
 			attributes.SetColorMatrix(new ColorMatrix {
 				Matrix33 = (float)fadeCount / Base.MAXFADECOUNT
 			});
 			buffer.DrawImage(
-				Base.BlackoutBitmap,
+				blackoutBitmap,
 				new Rectangle(0, 0, Base.ScreenWidth, Base.ScreenHeight),
-				0, 0, Base.BlackoutBitmap.Width, Base.BlackoutBitmap.Height,
+				0, 0, blackoutBitmap.Width, blackoutBitmap.Height,
 				GraphicsUnit.Pixel,
 				attributes
 			);

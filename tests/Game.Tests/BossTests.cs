@@ -86,9 +86,13 @@ namespace Nonlinear.TorroTro {
 			Assert.All(scene.SummonedEnemies, enemy => Assert.Equal(EnemyState.Disappearing, enemy.CurrentState));
 			Frames(550);
 			Assert.Equal(Base.BlackoutBitmap.GetPixel(320, 240), game.Screen.GetPixel(320, 240));
-			Frames(400);
+			Frames(240);
 			Assert.Same(Base.titleBGM, Music);
 			using (Bitmap ending = new Bitmap("data/System/ending.png")) {
+				Color half = game.Screen.GetPixel(320, 240);    // halfway through the fade-in
+				Assert.NotEqual(Base.BlackoutBitmap.GetPixel(320, 240), half);
+				Assert.NotEqual(ending.GetPixel(320, 240), half);
+				Frames(160);
 				Assert.Equal(ending.GetPixel(320, 240), game.Screen.GetPixel(320, 240));
 			}
 

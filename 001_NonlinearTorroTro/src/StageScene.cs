@@ -130,7 +130,7 @@ namespace Nonlinear.TorroTro {
 		-----------------------------------------------------------*/
 		public override void Update() {
 			CheckIfGameOver();
-			// A retry has already moved to another scene (or restarted this one).
+			// A retry in another scene (or BossScene's return to the title) ends this frame here.
 			if (Base.SceneManager.ActiveScene != this) {
 				return;
 			}

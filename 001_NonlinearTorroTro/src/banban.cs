@@ -109,10 +109,9 @@ namespace Nonlinear.TorroTro
 
         Image screenImage = new Bitmap(ScreenWidth, ScreenHeight);
 		/// <summary>
-		/// This runs when the field is initialised, before LoadConfig, so FPSFlag still holds its
-		/// default of 2. That gives 60 / 2 = 30 draws per second. Each draw runs FPSFlag updates
-		/// (line 396), so 30 × 2 = 60 updates per second. Changing FPSFlag later affects the update
-		/// count only and does not change this rate.
+		/// Fps / FPSFlag draws per second, each running FPSFlag updates, so 60 updates per second.
+		/// UpdateScreen makes it again whenever FPSFlag changes (LoadConfig and ConfigScene set it
+		/// after this field is initialised).
 		/// </summary>
 		FpsManager fpsManager = new FpsManager(Fps / FPSFlag);
 		KeyManager keyManager = new KeyManager();
@@ -423,8 +422,10 @@ namespace Nonlinear.TorroTro
 
 			// The loop ends once the form is disposed. SleepTime from fpsManager sets the pacing
 			// between frames.
+			int fpsFlag = 0;    // fpsManager に使った FPSFlag（0 なら最初のフレームで作り直す）
 			while (!IsDisposed)
 			{
+				if (fpsFlag != FPSFlag) sceneManager.FpsManager = fpsManager = new FpsManager(Fps / (fpsFlag = FPSFlag));
 				// The delegate is built on the first frame and kept in updateAction, so later
 				// frames reuse it instead of allocating a new one.
 				fpsManager.Update(updateAction ?? (updateAction = () =>

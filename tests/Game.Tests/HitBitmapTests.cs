@@ -42,6 +42,7 @@ namespace Nonlinear.TorroTro {
 		public void TheHeroTurningKeepsHisBodyBoxInPlace() {
 			// Base.JOCKO_DOFFSET is the offset the facing-right images are drawn at.
 			HitBitmap left = Base.JockoHitBitmaps[0], right = Base.JockoHitBitmaps[1];
+			Assert.Equal(0, left.Bitmap.GetPixel(0, 0).A);    // the shipped image's magenta is transparent
 			Assert.Equal(left.LocalHitLeft + left.DirectionOffset, right.LocalHitLeft + right.DirectionOffset);
 			Assert.Equal(left.LocalHitRight + left.DirectionOffset, right.LocalHitRight + right.DirectionOffset);
 		}

@@ -30,7 +30,11 @@ static class Program
                 case "fade": effect = new FadeEffect(voice) { FadeStart = 0, FadeEnd = 1000, FadeStartGain = 1.0f, FadeEndGain = 0.0f }; break;
                 case "reflection": effect = new HardReflectionEffect(0.5f); break;
                 case "lowpass": effect = IIRFilterEffect.LowPathFilter(0.01f, 0.7071f); break;
-                default: Console.Error.WriteLine("unknown effect: " + args[1]); return 2;
+                default:
+                    Console.Error.WriteLine("unknown effect: " + args[1]);
+                    voice.Dispose();
+                    AudioDevice.ReleaseAudioDevice();
+                    return 2;
             }
             voice.SetEffectChain(effect);
         }

@@ -411,9 +411,8 @@ namespace Nonlinear.TorroTro {
 			if(this.damageCount > 0){
 				return;
 			}
-			this.hitPoint -= damage;
-			// Only an exact zero starts the crumble here; overshooting below zero is left to
-			// UpdateState.
+			// Hit points stop at 0, so damage that overshoots starts the crumble too.
+			this.hitPoint = System.Math.Max(this.hitPoint - damage, 0);
 			if(this.hitPoint == 0){
 				this.motionPatternDictionary[this.currentState].ResetCount();
 				this.currentState = EnemyState.Dying;
@@ -437,6 +436,7 @@ namespace Nonlinear.TorroTro {
 				if(this.damageCount % 20 < Base.FPSFlag){
 					this.baseGraphic = Graphics.FromImage(this.baseBitmap);
 					this.baseGraphic.DrawImage(Base.DisappearingBitmaps[13-(int)(this.damageCount/20)], 0, 0);
+					this.baseGraphic.Dispose();
 					// The newly drawn crumble frame brings magenta back, so it is keyed out again.
 					this.baseBitmap.MakeTransparent(Color.Magenta);
 				}

@@ -307,8 +307,9 @@ namespace Nonlinear.TorroTro
             // p0 is the number of apples; each gets a random angle in 0..179 degrees and speed p1.
             for (int i = 0; i < p0; i++)
             {
-                var sinY = (float) Math.Sin(Base.Randomizer.Next(180)*3.14f/180);
-                var cosX = (float) Math.Cos(Base.Randomizer.Next(180)*3.14f/180);
+                var angle = Base.Randomizer.Next(180)*3.14f/180;
+                var sinY = (float) Math.Sin(angle);
+                var cosX = (float) Math.Cos(angle);
                 myScene.EnemyShots.Add(new ParabolicApple(X + 24 + 14*cosX, Y - 14*sinY, p1*cosX, -p1*sinY, sinY > 0 ? Direction.Right : Direction.Left,
                                                           ShotType.Apple));
             }
@@ -340,13 +341,13 @@ namespace Nonlinear.TorroTro
             {
                 direction = Direction.Left;
                 this.vx -= 20/DistanceXFromJocko;
-                this.vx = Math.Min(this.vx, 2);
+                this.vx = Math.Max(this.vx, -2);
             }
             else if (DistanceXFromJocko < -20)
             {
                 direction = Direction.Right;
                 this.vx -= 20/DistanceXFromJocko;
-                this.vx = Math.Max(this.vx, -2);
+                this.vx = Math.Min(this.vx, 2);
             }
             if (DistanceYFromJocko > 20)  {
                 vySelf -= 20/DistanceYFromJocko;
@@ -449,7 +450,7 @@ namespace Nonlinear.TorroTro
             {
                 var sinY = (float) Math.Sin((-10 + 3*count)*3.14f/180);
                 var cosX = (float) Math.Cos((-10 + 3*count)*3.14f/180);
-                myScene.EnemyShots.Add(new ParabolicRock(x + 48, y + 32, 12*sinY, -12*cosX, sinY > 0 ? Direction.Right : Direction.Left));
+                myScene.EnemyShots.Add(new ParabolicRock(x + 48, y + 32, 12*Math.Abs(sinY), -12*cosX, sinY > 0 ? Direction.Right : Direction.Left));
             }
         }
 
@@ -679,8 +680,8 @@ namespace Nonlinear.TorroTro
             // Faces the attacker, i.e. opposite the hit's travel direction, so GoBackward in Hurt
             // patterns pushes it away.
             direction = dir == Direction.Left ? Direction.Right : Direction.Left;
-            hitPoint -= damage;
-            // Only an exact zero kills; damage that overshoots below zero still counts as a hurt.
+            // Hit points stop at 0, which kills, even when the damage overshoots.
+            hitPoint = Math.Max(hitPoint - damage, 0);
             if (hitPoint == 0)
             {
                 currentState = EnemyState.Dying;
@@ -761,8 +762,8 @@ namespace Nonlinear.TorroTro
 
         protected override void Move(Tilemap tilemap)
         {
-            // Gravity accumulates 0.3 per frame until a landing resets it.
-            vyGravity += 0.3f;
+            // Gravity accumulates 0.3 per frame, up to 9, until a landing resets it.
+            vyGravity = Math.Min(vyGravity + 0.3f, 9);
             UpdateBitmap();
             UpdatePosition(tilemap, false);
             UpdateHitBox();

@@ -25,7 +25,7 @@ namespace Nonlinear.TorroTro
 			motionPatternDictionary[EnemyState.Idle].MotionList = new List<MotionElement>
 			{
 				new MotionElement(new Motion(new ActionMethod(Stay),0,0,0,0),90,new AnimationPattern(0)),
-				new MotionElement(new Motion(new ActionMethod(GoLeft), 0.025f, 0, 0, 0), 191, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 24 }, { 0, 23 } })),
+				new MotionElement(new Motion(new ActionMethod(GoLeft), 0.025f, 0, 0, 0), 192, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 24 }, { 0, 23 } })),
 				new MotionElement(new Motion(new ActionMethod(Stay),0,0,0,0),30,new AnimationPattern(0)),
 				new MotionElement(new Motion(new ActionMethod(ScatterParabolicApples),5,3.5f,0,0),1,new AnimationPattern(0)),
 				new MotionElement(new Motion(new ActionMethod(Stay),0,0,0,0),120,new AnimationPattern(0)),

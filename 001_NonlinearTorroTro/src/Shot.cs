@@ -249,7 +249,7 @@ namespace Nonlinear.TorroTro
             motionPatternDictionary[ShotState.FlyingParabolic] = new MotionPattern();
             motionPatternDictionary[ShotState.FlyingParabolic].MotionList = new List<MotionElement>
             {
-                new MotionElement(new Motion(GoRightParabolically,ivx,ivy,0.3f), 1000, new AnimationPattern(0))
+                new MotionElement(new Motion(dir == Direction.Right ? (ActionMethod)GoRightParabolically : GoLeftParabolically,ivx,ivy,0.3f), 1000, new AnimationPattern(0))
             };
             currentState = ShotState.FlyingParabolic;
         }

@@ -441,8 +441,9 @@ namespace Nonlinear.TorroTro
 								   // The finished frame is copied from the back buffer into
 								   // screenImage, which OnPaint draws on the UI thread. Invalidate
 								   // only queues a repaint, so painting happens later on the UI
-								   // thread and not here.
-								   screen.DrawImage(bufferImage, 0, 0);
+								   // thread and not here. The copy and the paint take turns on
+								   // screenImage, which GDI+ lets only one thread use at a time.
+								   lock (screenImage) screen.DrawImage(bufferImage, 0, 0);
 								   // Mono's Windows Forms is not thread-safe (a repaint requested
 								   // from this thread races the paint), so it is requested on the
 								   // UI thread.
@@ -456,7 +457,7 @@ namespace Nonlinear.TorroTro
 		protected override void OnPaint(PaintEventArgs args)
 		{
 			base.OnPaint(args);
-			args.Graphics.DrawImage(screenImage, 0, 0);
+			lock (screenImage) args.Graphics.DrawImage(screenImage, 0, 0);
 		}
 
 		protected override void OnKeyDown(KeyEventArgs args)

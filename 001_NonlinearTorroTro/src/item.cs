@@ -36,6 +36,7 @@ namespace Nonlinear.TorroTro {
 		#region methods(utilities)
 		public void Update() {
 			UpdateBitmap();
+			UpdateHitBox();
 		}
 
 		void UpdateBitmap() {

@@ -44,6 +44,7 @@ namespace Nonlinear.TorroTro {
 		Dictionary<JockoState, AnimationPattern> animationPatternDictionary
 			= new Dictionary<JockoState, AnimationPattern>();
 		string emoticon = "";
+		readonly Font emoticonFont = new Font("", 18);
 
 		/*----------------------------------------------------------
 			CONSTRUCTORS
@@ -271,9 +272,8 @@ namespace Nonlinear.TorroTro {
 				IntPtr.Zero
 			);
 
-			// Dying is entered only when HP lands exactly on 0. Damage that overshoots leaves a
-			// negative HP in the Hurt state.
-			this.hitPoint -= damage;
+			// HP stops at 0, and 0 is Dying, even when the damage overshoots.
+			this.hitPoint = Math.Max(this.hitPoint - damage, 0);
 			this.vx = dir == Direction.Right ? 2 : -2;
 			this.vy = -3;
 			if (this.hitPoint == 0) {
@@ -410,7 +410,7 @@ namespace Nonlinear.TorroTro {
 			if (direction == Direction.Right) {
 				float targetXVelocity = isDashing ? -2.4f : -1.2f;
 				vx += Math.Max(-0.3f, targetXVelocity - vx);
-				if (isLanding) {
+				if (isLanding && attackCount == 0) {
 					if (isDashing) {
 						currentState = JockoState.Dashing;
 						Base.PostMessage(
@@ -426,7 +426,7 @@ namespace Nonlinear.TorroTro {
 			} else {
 				float targetXVelocity = isDashing ? 2.4f : 1.2f;
 				vx += Math.Min(0.3f, targetXVelocity - vx);
-				if (isLanding) {
+				if (isLanding && attackCount == 0) {
 					if (isDashing) {
 						currentState = JockoState.Dashing;
 						Base.PostMessage(
@@ -603,7 +603,7 @@ namespace Nonlinear.TorroTro {
 				if (direction == Direction.Left) {
 					graphics.DrawString(
 						emoticon,
-						new System.Drawing.Font("", 18),
+						emoticonFont,
 						System.Drawing.Brushes.White,
 						hitRight + dx,
 						hitTop   + dy - ATTACK_HITTOP
@@ -611,7 +611,7 @@ namespace Nonlinear.TorroTro {
 				} else {
 					graphics.DrawString(
 						emoticon,
-						new System.Drawing.Font("", 18),
+						emoticonFont,
 						System.Drawing.Brushes.White,
 						hitLeft - 32 + dx,
 						hitTop   + dy - ATTACK_HITTOP

@@ -138,6 +138,45 @@ namespace Nonlinear.TorroTro {
 		}
 
 		[Fact]
+		public void DamagePastTheLastHitPointKillsTheHeroAndTheEnemy() {
+			StageScene stage = Enter("stage1a", 3, 14);
+			game.Frame(3);
+			jocko.HitPoint = 1;
+			jocko.GetHurt(2, Direction.Left);
+			Assert.Equal(0, jocko.HitPoint);
+			Assert.Equal(JockoState.Dying, jocko.CurrentState);
+			Enemy plant = stage.Enemies[0];    // one hit point
+			plant.GetHurt(2, Direction.Left);
+			Assert.Equal(0, plant.HitPoint);
+			Assert.Equal(EnemyState.Dying, plant.CurrentState);
+		}
+
+		[Fact]
+		public void ChasingGhostsKeepToTwoPixelsAFrameAndARockThrownLeftFliesLeft() {
+			StageScene stage = Enter("home", 8, 14);
+			RedGhost ghost = new RedGhost(18, 12, stage);    // as the boss summons it
+			stage.SummonedEnemies.Add(ghost);
+			for (int i = 0; i < 300; i++) {
+				game.Frame();
+				Assert.InRange(Field<float>(ghost, "vx"), -2, 2);
+			}
+
+			ParabolicRock rock = new ParabolicRock(200, 100, 3, -3, Direction.Left);
+			rock.Update();
+			rock.Update();
+			Assert.True(rock.X < 200, rock.X.ToString());
+		}
+
+		[Fact]
+		public void GoingBackMidAttackKeepsTheAttack() {
+			Enter("home", 8, 14);
+			game.Frame(5);
+			game.Press(Key(KeyConfigIndex.Attack));
+			jocko.GoBack();
+			Assert.Equal(JockoState.Attacking, jocko.CurrentState);
+		}
+
+		[Fact]
 		public void AttackAndFlaskBreakBlocksUntilTheStageIsEnteredAgain() {
 			StageScene stage = Enter("stage1a", 18, 14);    // the breakable block at (19, 16)
 			Tilemap map = Field<Tilemap>(stage, "tilemap");

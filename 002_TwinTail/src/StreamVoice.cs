@@ -53,15 +53,16 @@ namespace TwinTail
             }
             else
             {
-                if (this.LoopType == LoopType.Normal)
+                if (this.LoopType == LoopType.Normal || this.playBuffer.Position - buffer.AudioBytes == this.LoopBegin)
                 {
-                    // Non-looping playback stops here and rewinds through Stop.
+                    // Non-looping playback stops here and rewinds through Stop, and so does a loop
+                    // whose read from LoopBegin fails (LoopEnd before LoopBegin or less than one
+                    // block after it), since a retry would fail the same way.
                     this.Stop();
                 }
                 else
                 {
-                    // Jumps to LoopBegin and retries; if that read fails again, the recursion
-                    // repeats.
+                    // Jumps to LoopBegin and retries.
                     this.playBuffer.Seek(this.LoopBegin, SeekOrigin.Begin);
                     this.OnVoiceProcessingPassStart(bytesRequired);
                 }

@@ -169,6 +169,12 @@ namespace TwinTail.Tests
                     afterStop = voice.Times;
                     voice.Stop();
                 }
+                // A loop shorter than one block stops instead of retrying without end.
+                using (var voice = new StreamVoice(device, DataTests.Data("tone.ogg")) { LoopType = LoopType.Loop, LoopEnd = 100 })
+                {
+                    voice.Start();
+                    WaitUntilStopped(voice);
+                }
             });
             Assert.InRange(paused, 90u, 190u);
             Assert.Equal(paused, afterPause);

@@ -34,9 +34,9 @@ namespace TwinTail
             AudioBuffer buffer = new AudioBuffer();
             succeed = true;
             data = this.audioData;
-            // When the request reaches the end, succeed becomes false and the rest of the data is
+            // When the request runs past the end, succeed becomes false and the rest of the data is
             // returned.
-            if (data.Length <= start + length)
+            if (data.Length < start + length)
             {
                 succeed = false;
                 data = this.audioData;

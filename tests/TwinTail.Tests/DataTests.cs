@@ -83,7 +83,8 @@ namespace TwinTail.Tests
             }
         }
 
-        // T3 and the end slip: blocks cover the data exactly, the last one holds all that remains.
+        // T3 and the end slips: blocks cover the data exactly, the last one holds all that remains; only
+        // a request past the end fails.
         [Fact]
         public void AudioBufferSeeker_BlocksCoverDataAndSeek()
         {
@@ -103,8 +104,10 @@ namespace TwinTail.Tests
             seeker.Seek(-100, SeekOrigin.End);
             Assert.Equal(wave.Size - 100, seeker.Position);
             AudioBuffer last = seeker.GetAudioBuffer(100, out succeed);
-            Assert.False(succeed);
+            Assert.True(succeed); // a request ending exactly at the end is filled
             Assert.Equal(100, last.AudioBytes);
+            Assert.Equal(0, seeker.GetAudioBuffer(wave.Size, 10, out succeed).AudioBytes);
+            Assert.False(succeed);
             Assert.Throws<ArgumentOutOfRangeException>(() => seeker.Seek(wave.Size, SeekOrigin.Begin));
             Assert.Equal(wave.Size, seeker.Position);
         }

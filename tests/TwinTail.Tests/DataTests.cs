@@ -112,7 +112,8 @@ namespace TwinTail.Tests
             Assert.Equal(wave.Size, seeker.Position);
         }
 
-        // Slip: a low-pass filter passes a steady level at unity gain instead of amplifying it.
+        // Slips: a low-pass filter passes a steady level at unity gain instead of amplifying it, on
+        // each channel of an interleaved block, with its history carried into the next block.
         [Fact]
         public void LowPassFilter_PassesSteadyLevelAtUnityGain()
         {
@@ -123,6 +124,15 @@ namespace TwinTail.Tests
                 data[i] = 0.5f;
             filter.OnDoProcess(data, 2000, 1);
             Assert.InRange(data[data.Length - 1], 0.49f, 0.51f);
+
+            for (int block = 0; block < 2; block++)
+            {
+                for (int i = 0; i < data.Length; i++)
+                    data[i] = i % 2 == 0 ? 0.5f : -0.5f;
+                filter.OnDoProcess(data, 1000, 2);
+            }
+            Assert.InRange(data[0], 0.49f, 0.51f);
+            Assert.InRange(data[1], -0.51f, -0.49f);
         }
 
         internal static byte[] Slice(byte[] data, int start, int length)

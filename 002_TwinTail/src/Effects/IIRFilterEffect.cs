@@ -8,6 +8,8 @@ namespace TwinTail.Effects
         float[] A;
         float[] B;
         float[] buffer;
+        // The previous block's last two frames: inputs, then outputs.
+        float[] history;
         public readonly float A1;
         public readonly float A2;
         public readonly float B0;
@@ -35,15 +37,18 @@ namespace TwinTail.Effects
         }
 
         /// <summary>
-        /// Second-order IIR over the interleaved array: y[i] = B0·x[i] + B1·x[i-1] + B2·x[i-2] −
-        /// A1·y[i-1] − A2·y[i-2].
+        /// Second-order IIR on each channel of the interleaved array, c = channels apart: y[i] =
+        /// B0·x[i] + B1·x[i-c] + B2·x[i-2c] − A1·y[i-c] − A2·y[i-2c].
         /// </summary>
         protected internal override void OnDoProcess(float[] data, uint frames, uint channels)
         {
             int j, k, m, n, dataLength, dataLength0;
+            int c = (int)channels;
             dataLength = data.Length;
             if (this.buffer.Length != dataLength)
                 this.buffer = new float[dataLength];
+            if (this.history == null || this.history.Length != 4 * c)
+                this.history = new float[4 * c];
             // The inputs are copied first, because data is overwritten in place with outputs.
             data.CopyTo(this.buffer, 0);
             dataLength0 = 0;
@@ -57,28 +62,34 @@ namespace TwinTail.Effects
                     data[dataLength0] = 0;
                     do
                     {
-                        // Terms before the start of the block are skipped, so the history starts
-                        // at zero in every block.
-                        if (k <= dataLength0)
-                            data[dataLength0] = (float)(buffer[m] * B[k] + data[dataLength0]);
+                        // Terms before the start of the block come from the previous block.
+                        data[dataLength0] = (float)((m >= 0 ? buffer[m] : history[m + 2 * c]) * B[k] + data[dataLength0]);
                         k = k + 1;
-                        m = m - 1;
+                        m = m - c;
                     }
                     while (k < 3);
                     j = 0;
                     n = dataLength0;
                     do
                     {
-                        // Subtracts feedback from outputs already computed earlier in this block.
-                        if (n > 0)
-                            data[dataLength0] = (float)(data[dataLength0] - A[j] * data[n - 1]);
+                        // Subtracts feedback from the channel's earlier outputs, in this block or the
+                        // previous one.
+                        data[dataLength0] = (float)(data[dataLength0] - A[j] * (n >= c ? data[n - c] : history[n + 3 * c]));
                         j = j + 1;
-                        n = n - 1;
+                        n = n - c;
                     }
                     while (j < 2);
                     dataLength0 = dataLength0 + 1;
                 }
                 while (dataLength0 < data.Length);
+            }
+            // Keeps the last two frames for the next block, from the old history where this block
+            // is shorter.
+            for (m = 0; m < 2 * c; m++)
+            {
+                n = dataLength - 2 * c + m;
+                this.history[m] = n >= 0 ? buffer[n] : history[m + dataLength];
+                this.history[m + 2 * c] = n >= 0 ? data[n] : history[m + 2 * c + dataLength];
             }
             return;
         }

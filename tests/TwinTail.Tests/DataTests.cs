@@ -135,6 +135,20 @@ namespace TwinTail.Tests
             Assert.InRange(data[1], -0.51f, -0.49f);
         }
 
+        // Slip: the echo comes back after its delay, 10 ms being one 480-frame stereo block at 48000 Hz.
+        [Fact]
+        public void Echo_ReturnsAfterItsDelay()
+        {
+            var echo = new TwinTail.Effects.EchoEffect(10, 1, 2);
+            var format = new WaveFormat { Channels = 2, SamplesPerSecond = 48000, BitsPerSample = 32 };
+            echo.OnLockForProcess(new[] { new LockedForProcessParameters { Format = format, MaxFrameCount = 480 } }, new LockedForProcessParameters[0]);
+            float[] block = new float[960];
+            block[0] = 1;
+            echo.OnDoProcess(block, 480, 2);
+            echo.OnDoProcess(block = new float[960], 480, 2);
+            Assert.Equal(1, block[0]);
+        }
+
         internal static byte[] Slice(byte[] data, int start, int length)
         {
             byte[] part = new byte[length];

@@ -23,8 +23,9 @@ namespace TwinTail.Effects
         }
 
         /// <summary>
-        /// delaySize is the delay in bytes per second × Delay / 1000, e.g. 176400 × 500 / 1000 =
-        /// 88200.
+        /// delaySize is the delay in samples over all channels, as OnDoProcess counts frames ×
+        /// channels: samples per second × channels × Delay / 1000, e.g. 44100 × 2 × 500 / 1000 =
+        /// 44100.
         /// </summary>
         protected internal sealed override void OnLockForProcess(LockedForProcessParameters[] inputParameters, LockedForProcessParameters[] outputParameters)
         {
@@ -33,7 +34,7 @@ namespace TwinTail.Effects
             var param = inputParameters[0];
             format = param.Format;
             uint maxFrame = (uint)param.MaxFrameCount;
-            delaySize = (uint)((format.BitsPerSample * format.Channels * format.SamplesPerSecond / 8) * Delay) / 1000;
+            delaySize = (uint)((format.Channels * format.SamplesPerSecond) * Delay) / 1000;
             this.delaySize = delaySize;
             // The initial capacity allows delaySize / MaxFrameCount blocks plus a margin of ten.
             this.delayData = new Queue<float[]>((int)(delaySize / maxFrame) + 10);

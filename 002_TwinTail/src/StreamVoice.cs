@@ -41,9 +41,9 @@ namespace TwinTail
             bool isSendBuffer;
             AudioBuffer buffer = this.playBuffer.GetAudioBuffer(bytesRequired, out isSendBuffer);
             this.playingBuffer = buffer;
-            // A block is submitted only if the read filled it and LoopEnd is zero or has not been
-            // passed.
-            if (isSendBuffer && (this.LoopEnd == 0 || this.LoopEnd >= this.playBuffer.Position))
+            // A block is submitted only if the read filled it, or without looping holds the rest of
+            // the data, and LoopEnd is zero or has not been passed.
+            if ((isSendBuffer || this.LoopType == LoopType.Normal && buffer.AudioBytes > 0) && (this.LoopEnd == 0 || this.LoopEnd >= this.playBuffer.Position))
             {
                 WaveFormat format = this.GetFormat();
                 // Playback time in milliseconds, e.g. position 88200 at 176400 bytes per second

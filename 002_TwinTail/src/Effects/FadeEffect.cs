@@ -34,10 +34,10 @@ namespace TwinTail.Effects
             uint currentTime = this.voice.Times;
             uint defautEnd = this.FadeEnd;
             float rate;
-            // Before FadeStart the start gain is used, after FadeEnd the end gain, and in between
+            // Before FadeStart the start gain is used, from FadeEnd on the end gain, and in between
             // a linear blend, e.g. start 0, end 1000, time 250 gives a quarter of the way from the
             // start gain to the end gain.
-            if (defautEnd < currentTime)
+            if (defautEnd <= currentTime)
             {
         	    rate = (float)this.FadeEndGain;
             }
@@ -50,7 +50,6 @@ namespace TwinTail.Effects
                 }
                 else
                 {
-                    // If FadeStart equals FadeEnd and the time equals both, the divisor is zero.
                     rate = (float)(this.FadeEndGain - this.FadeStartGain) / (float)(defautEnd - defautStart) * (float)(currentTime - defautStart) + this.FadeStartGain;
                 }
             }

@@ -108,7 +108,7 @@ namespace TwinTail
     /// <summary>
     /// ネイティブのボイスコールバック (FAudioVoiceCallback) と、その先のボイスへの GCHandle。
     /// エンジンのミキサースレッドから呼ばれ、Voice の OnBufferEnd / OnVoiceProcessingPassStart に届ける。
-    /// Module1.delete で解放する。
+    /// NativeMethods.DeleteVoiceCallBack で解放する。
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
     internal unsafe struct VoiceCallBack

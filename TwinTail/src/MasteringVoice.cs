@@ -28,7 +28,7 @@ namespace TwinTail
                     VoiceCallBack* del = this.voiceCallBack;
                     if (del != null)
                     {
-                        Module1.delete(del);
+                        NativeMethods.DeleteVoiceCallBack(del);
                         this.voiceCallBack = null;
                     }
                     GC.SuppressFinalize(this);

@@ -17,7 +17,7 @@ namespace TwinTail
             this.baseStream = oggVorbisStream;
             this.streamHandle = GCHandle.Alloc(oggVorbisStream);
             this.pvf = (OggVorbis_File*)Marshal.AllocHGlobal(OggVorbis_File.AllocSize);
-            int result = Module1.ov_open_callbacks(GCHandle.ToIntPtr(this.streamHandle), this.pvf, IntPtr.Zero, 0, Module1.StreamCallbacks);
+            int result = NativeMethods.ov_open_callbacks(GCHandle.ToIntPtr(this.streamHandle), this.pvf, IntPtr.Zero, 0, NativeMethods.StreamCallbacks);
             if (result < 0)
             {
                 Marshal.FreeHGlobal((IntPtr)this.pvf);
@@ -25,8 +25,8 @@ namespace TwinTail
                 this.streamHandle.Free();
                 throw new IOException("ov_open_callbacks 失敗[" + result + "]");
             }
-            this.v_info = Module1.ov_info(this.pvf, -1);
-            this.pcmStreamLength = Module1.ov_pcm_total(this.pvf, -1) * this.BlockAlign;
+            this.v_info = NativeMethods.ov_info(this.pvf, -1);
+            this.pcmStreamLength = NativeMethods.ov_pcm_total(this.pvf, -1) * this.BlockAlign;
         }
 
         private int BlockAlign
@@ -70,7 +70,7 @@ namespace TwinTail
                 position += this.pcmStreamLength;
             if (position < 0 || position > this.pcmStreamLength)
                 throw new ArgumentOutOfRangeException("offset");
-            int result = Module1.ov_pcm_seek(this.pvf, position / this.BlockAlign);
+            int result = NativeMethods.ov_pcm_seek(this.pvf, position / this.BlockAlign);
             if (result < 0)
                 throw new IOException("ov_pcm_seek 失敗[" + result + "]");
             return this.Position;
@@ -79,7 +79,7 @@ namespace TwinTail
         private long GetPosition()
         {
             this.CheckAlive();
-            return Module1.ov_pcm_tell(this.pvf) * this.BlockAlign;
+            return NativeMethods.ov_pcm_tell(this.pvf) * this.BlockAlign;
         }
 
         /// <summary>
@@ -89,7 +89,7 @@ namespace TwinTail
         {
             if (this.pvf != null)
             {
-                Module1.ov_clear(this.pvf);
+                NativeMethods.ov_clear(this.pvf);
                 Marshal.FreeHGlobal((IntPtr)this.pvf);
                 this.pvf = null;
                 this.v_info = null;

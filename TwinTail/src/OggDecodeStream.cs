@@ -136,7 +136,7 @@ namespace TwinTail
                 {
                     // Arguments after the length ask for little-endian, 16-bit (2 bytes per
                     // sample), signed output.
-                    readResult = Module1.ov_read(this.pvf, destPtr + readBytes, count - readBytes, 0, 2, 1, 0);
+                    readResult = NativeMethods.ov_read(this.pvf, destPtr + readBytes, count - readBytes, 0, 2, 1, 0);
                     if (readResult < 0)
                     {
                         // エラー

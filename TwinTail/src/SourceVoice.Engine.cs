@@ -29,7 +29,7 @@ namespace TwinTail
             uint result = FAudio.FAudio_CreateSourceVoice(device.engine, &sourceVoice, &wfx, 0, 2.0f, this.voiceCallBack, IntPtr.Zero, null);
             if (result != 0)
             {
-                Module1.delete(this.voiceCallBack);
+                NativeMethods.DeleteVoiceCallBack(this.voiceCallBack);
                 this.voiceCallBack = null;
                 GC.SuppressFinalize(this);
                 FAudio.Check(result, "CreateSourceVoice");
@@ -117,7 +117,7 @@ namespace TwinTail
             this.voice = null;
             this.baseVoice = 0;
             this.isPlaying = false;
-            Module1.delete(this.voiceCallBack);
+            NativeMethods.DeleteVoiceCallBack(this.voiceCallBack);
             this.voiceCallBack = null;
             lock (this.submitted)
             {

@@ -37,7 +37,7 @@ namespace TwinTail
     /// <summary>
     /// libvorbisfile の呼び出しと、ネイティブのコールバックオブジェクトの解放。
     /// </summary>
-    internal static unsafe class Module1
+    internal static unsafe class NativeMethods
     {
         const string VorbisFile = "libvorbisfile.so.3";
 
@@ -111,7 +111,7 @@ namespace TwinTail
         /// <summary>
         /// VoiceCallBack を解放する (ボイスへの GCHandle も解放する)。
         /// </summary>
-        internal static void delete(VoiceCallBack* del)
+        internal static void DeleteVoiceCallBack(VoiceCallBack* del)
         {
             GCHandle.FromIntPtr(del->voice).Free();
             Marshal.FreeHGlobal((IntPtr)del);

@@ -23,16 +23,16 @@ namespace TwinTail
         public event VoiceEffectEvent DoProcess;
         public event VoiceLockedForProcessEvent LockedForProces;
 
-        protected void raise_DoProcess(float[] value0, uint value1, uint value2)
+        protected void raise_DoProcess(float[] data, uint frames, uint channels)
         {
             if (this.DoProcess != null)
-                this.DoProcess(value0, value1, value2);
+                this.DoProcess(data, frames, channels);
         }
 
-        protected void raise_LockedForProces(LockedForProcessParameters[] value0, LockedForProcessParameters[] value1)
+        protected void raise_LockedForProces(LockedForProcessParameters[] inputParameters, LockedForProcessParameters[] outputParameters)
         {
             if (this.LockedForProces != null)
-                this.LockedForProces(value0, value1);
+                this.LockedForProces(inputParameters, outputParameters);
         }
 
         /// <summary>

@@ -80,7 +80,7 @@ namespace TwinTail
         /// Setting disposed before Close keeps the Close to Dispose call chain from coming back in
         /// here a second time.
         /// </summary>
-        private void onViolate()
+        private void CloseOnce()
         {
             if (!this.disposed)
             {
@@ -202,13 +202,13 @@ namespace TwinTail
         /// released.
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)] bool b)
+        protected override void Dispose(bool disposing)
         {
-            if (b)
+            if (disposing)
             {
                 try
                 {
-                    onViolate();
+                    CloseOnce();
                 }
                 finally
                 {

@@ -9,7 +9,7 @@ namespace TwinTail
     {
         #region Field
 
-        private int inputCannnels;
+        private int inputChannels;
         public uint inputSampleRate;
 
         #endregion
@@ -20,11 +20,11 @@ namespace TwinTail
         {
             get
             {
-                return inputCannnels;
+                return inputChannels;
             }
             private set
             {
-                this.inputCannnels = value;
+                this.inputChannels = value;
             }
         }
 

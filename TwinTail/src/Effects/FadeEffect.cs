@@ -32,25 +32,25 @@ namespace TwinTail.Effects
         {
             int num;
             uint currentTime = this.voice.Times;
-            uint defautEnd = this.FadeEnd;
+            uint fadeEnd = this.FadeEnd;
             float rate;
             // Before FadeStart the start gain is used, from FadeEnd on the end gain, and in between
             // a linear blend, e.g. start 0, end 1000, time 250 gives a quarter of the way from the
             // start gain to the end gain.
-            if (defautEnd <= currentTime)
+            if (fadeEnd <= currentTime)
             {
         	    rate = (float)this.FadeEndGain;
             }
             else
             {
-                uint defautStart = this.FadeStart;
-                if (currentTime < defautStart)
+                uint fadeStart = this.FadeStart;
+                if (currentTime < fadeStart)
                 {
                     rate = (float)this.FadeStartGain;
                 }
                 else
                 {
-                    rate = (float)(this.FadeEndGain - this.FadeStartGain) / (float)(defautEnd - defautStart) * (float)(currentTime - defautStart) + this.FadeStartGain;
+                    rate = (float)(this.FadeEndGain - this.FadeStartGain) / (float)(fadeEnd - fadeStart) * (float)(currentTime - fadeStart) + this.FadeStartGain;
                 }
             }
             float damp = rate;

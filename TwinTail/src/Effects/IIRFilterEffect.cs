@@ -42,7 +42,7 @@ namespace TwinTail.Effects
         /// </summary>
         protected internal override void OnDoProcess(float[] data, uint frames, uint channels)
         {
-            int j, k, m, n, dataLength, dataLength0;
+            int i, j, k, m, n, dataLength;
             int c = (int)channels;
             dataLength = data.Length;
             if (this.buffer.Length != dataLength)
@@ -51,37 +51,37 @@ namespace TwinTail.Effects
                 this.history = new float[4 * c];
             // The inputs are copied first, because data is overwritten in place with outputs.
             data.CopyTo(this.buffer, 0);
-            dataLength0 = 0;
+            i = 0;
             if (0 < data.Length)
             {
                 do
                 {
                     k = 0;
-                    m = dataLength0;
+                    m = i;
                     // Each output starts from zero; the input sample is held in buffer.
-                    data[dataLength0] = 0;
+                    data[i] = 0;
                     do
                     {
                         // Terms before the start of the block come from the previous block.
-                        data[dataLength0] = (float)((m >= 0 ? buffer[m] : history[m + 2 * c]) * B[k] + data[dataLength0]);
+                        data[i] = (float)((m >= 0 ? buffer[m] : history[m + 2 * c]) * B[k] + data[i]);
                         k = k + 1;
                         m = m - c;
                     }
                     while (k < 3);
                     j = 0;
-                    n = dataLength0;
+                    n = i;
                     do
                     {
                         // Subtracts feedback from the channel's earlier outputs, in this block or the
                         // previous one.
-                        data[dataLength0] = (float)(data[dataLength0] - A[j] * (n >= c ? data[n - c] : history[n + 3 * c]));
+                        data[i] = (float)(data[i] - A[j] * (n >= c ? data[n - c] : history[n + 3 * c]));
                         j = j + 1;
                         n = n - c;
                     }
                     while (j < 2);
-                    dataLength0 = dataLength0 + 1;
+                    i = i + 1;
                 }
-                while (dataLength0 < data.Length);
+                while (i < data.Length);
             }
             // Keeps the last two frames for the next block, from the old history where this block
             // is shorter.

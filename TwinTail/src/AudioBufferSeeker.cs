@@ -30,16 +30,14 @@ namespace TwinTail
         /// </summary>
         public AudioBuffer GetAudioBuffer(int start, int length, out bool succeed)
         {
-            byte[] data;
+            byte[] data = this.audioData;
             AudioBuffer buffer = new AudioBuffer();
             succeed = true;
-            data = this.audioData;
             // When the request runs past the end, succeed becomes false and the rest of the data is
             // returned.
             if (data.Length < start + length)
             {
                 succeed = false;
-                data = this.audioData;
                 length = data.Length - start;
                 // A zero remaining length returns an empty buffer and leaves Position unchanged.
                 if (length == 0)

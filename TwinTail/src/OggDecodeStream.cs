@@ -187,7 +187,7 @@ namespace TwinTail
         {
             get {
                 this.CheckAlive();
-                return (int)(*this.v_info).channels; }
+                return (*this.v_info).channels; }
         }
 
         public int BitsPerSample

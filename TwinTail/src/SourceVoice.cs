@@ -46,7 +46,7 @@ namespace TwinTail
 
         private void SourceVoice_Dispose()
         {
-            ((IDisposable)this).Dispose();
+            this.Dispose();
         }
 
         /// <summary>

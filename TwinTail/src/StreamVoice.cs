@@ -32,10 +32,9 @@ namespace TwinTail
         protected internal override void OnVoiceProcessingPassStart(int bytesRequired)
         {
             raise_VoiceProcessingPassStart(this, bytesRequired);
-            AudioBuffer playBuffer = this.playingBuffer;
-            if (playBuffer != null)
+            if (this.playingBuffer != null)
             {
-                ((IDisposable)playBuffer).Dispose();
+                this.playingBuffer.Dispose();
             }
 
             bool isSendBuffer;
@@ -48,7 +47,7 @@ namespace TwinTail
                 WaveFormat format = this.GetFormat();
                 // Playback time in milliseconds, e.g. position 88200 at 176400 bytes per second
                 // gives 500.
-                this.time = (int)((ulong)(this.playBuffer.Position * 1000L) / (ulong)(long)(format.BitsPerSample * format.Channels * format.SamplesPerSecond / 8));
+                this.time = (int)((ulong)(this.playBuffer.Position * 1000L) / (ulong)(format.BitsPerSample * format.Channels * format.SamplesPerSecond / 8));
                 this.SubmitSourceVoice(buffer);
             }
             else

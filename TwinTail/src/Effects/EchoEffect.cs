@@ -29,15 +29,11 @@ namespace TwinTail.Effects
         /// </summary>
         protected internal sealed override void OnLockForProcess(LockedForProcessParameters[] inputParameters, LockedForProcessParameters[] outputParameters)
         {
-            WaveFormat format;
-            uint delaySize;
             var param = inputParameters[0];
-            format = param.Format;
-            uint maxFrame = (uint)param.MaxFrameCount;
-            delaySize = (uint)((format.Channels * format.SamplesPerSecond) * Delay) / 1000;
-            this.delaySize = delaySize;
+            WaveFormat format = param.Format;
+            this.delaySize = (uint)((format.Channels * format.SamplesPerSecond) * Delay) / 1000;
             // The initial capacity allows delaySize / MaxFrameCount blocks plus a margin of ten.
-            this.delayData = new Queue<float[]>((int)(delaySize / maxFrame) + 10);
+            this.delayData = new Queue<float[]>((int)(this.delaySize / (uint)param.MaxFrameCount) + 10);
         }
 
         /// <summary>
@@ -67,12 +63,11 @@ namespace TwinTail.Effects
                 {
                     // The sum is scaled by WetDryMix / (FeedbackGain + 1), so full-scale input
                     // plus a full-scale echo stays within WetDryMix.
-                    data[i] = (float)(((queueData[i] * this.FeedbackGain) + data[i]) * (float)(WetDryMix / (FeedbackGain + 1.0f)));
+                    data[i] = (queueData[i] * this.FeedbackGain + data[i]) * (WetDryMix / (FeedbackGain + 1.0f));
                     i = i + 1;
                 }
                 while (i < data.Length);
             }
-            return;
         }
 
     }

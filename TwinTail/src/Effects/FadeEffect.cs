@@ -30,7 +30,6 @@ namespace TwinTail.Effects
         /// </summary>
         protected internal sealed override void OnDoProcess(float[] data, uint frames, uint channels)
         {
-            int num;
             uint currentTime = this.voice.Times;
             uint fadeEnd = this.FadeEnd;
             float rate;
@@ -39,32 +38,30 @@ namespace TwinTail.Effects
             // start gain to the end gain.
             if (fadeEnd <= currentTime)
             {
-        	    rate = (float)this.FadeEndGain;
+                rate = this.FadeEndGain;
             }
             else
             {
                 uint fadeStart = this.FadeStart;
                 if (currentTime < fadeStart)
                 {
-                    rate = (float)this.FadeStartGain;
+                    rate = this.FadeStartGain;
                 }
                 else
                 {
-                    rate = (float)(this.FadeEndGain - this.FadeStartGain) / (float)(fadeEnd - fadeStart) * (float)(currentTime - fadeStart) + this.FadeStartGain;
+                    rate = (this.FadeEndGain - this.FadeStartGain) / (fadeEnd - fadeStart) * (currentTime - fadeStart) + this.FadeStartGain;
                 }
             }
-            float damp = rate;
-            num = data.Length;
+            int num = data.Length;
             int i = 0;
             if (0 < num)
             {
                 do
                 {
-                    data[i] = (float)(data[i] * damp);
+                    data[i] = data[i] * rate;
                     i++;
                 } while (i < num);
             }
-            return;
         }
     }
 }

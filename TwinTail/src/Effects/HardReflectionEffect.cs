@@ -22,18 +22,16 @@ namespace TwinTail.Effects
             // The state only grows with a larger block, and a larger array starts from zero.
             if (reflectionLength > this.reverbData.Length)
                 reverbData = new float[reflectionLength];
-            var reverbArray = this.reverbData;
             i = 0;
             if (0 < data.Length)
             {
                 do
                 {
-                    reverbArray[i] = (float)((reverbArray[i] * ReflectionRate) + data[i]);
-                    data[i] = reverbArray[i];
+                    reverbData[i] = reverbData[i] * ReflectionRate + data[i];
+                    data[i] = reverbData[i];
                     i = i + 1;
                 } while (i < data.Length);
             }
-            return;
         }
     }
 }

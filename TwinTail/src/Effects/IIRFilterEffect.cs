@@ -63,7 +63,7 @@ namespace TwinTail.Effects
                     do
                     {
                         // Terms before the start of the block come from the previous block.
-                        data[i] = (float)((m >= 0 ? buffer[m] : history[m + 2 * c]) * B[k] + data[i]);
+                        data[i] = (m >= 0 ? buffer[m] : history[m + 2 * c]) * B[k] + data[i];
                         k = k + 1;
                         m = m - c;
                     }
@@ -74,7 +74,7 @@ namespace TwinTail.Effects
                     {
                         // Subtracts feedback from the channel's earlier outputs, in this block or the
                         // previous one.
-                        data[i] = (float)(data[i] - A[j] * (n >= c ? data[n - c] : history[n + 3 * c]));
+                        data[i] = data[i] - A[j] * (n >= c ? data[n - c] : history[n + 3 * c]);
                         j = j + 1;
                         n = n - c;
                     }
@@ -91,7 +91,6 @@ namespace TwinTail.Effects
                 this.history[m] = n >= 0 ? buffer[n] : history[m + dataLength];
                 this.history[m + 2 * c] = n >= 0 ? data[n] : history[m + 2 * c + dataLength];
             }
-            return;
         }
 
         /// <summary>

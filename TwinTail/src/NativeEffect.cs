@@ -154,7 +154,7 @@ namespace TwinTail
             for (int i = 0; i < count; i++)
             {
                 parameters[i] = new LockedForProcessParameters();
-                parameters[i].Format = WaveFormat.FromManaged(p[i].pFormat);
+                parameters[i].Format = WaveFormat.FromWAVEFORMATEX(p[i].pFormat);
                 parameters[i].MaxFrameCount = (int)p[i].MaxFrameCount;
             }
             return parameters;

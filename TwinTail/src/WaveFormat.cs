@@ -37,7 +37,7 @@ namespace TwinTail
         /// <summary>
         /// Reads only the six basic fields back; Size and the extended fields keep their defaults.
         /// </summary>
-        internal unsafe static WaveFormat FromManaged(tWAVEFORMATEX* pformat)
+        internal unsafe static WaveFormat FromWAVEFORMATEX(tWAVEFORMATEX* pformat)
         {
             WaveFormat format = new WaveFormat();
             format.AverageBytesPerSecond = *(int*)((byte*)pformat + 8);

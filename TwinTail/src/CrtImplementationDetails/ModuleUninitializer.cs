@@ -19,21 +19,21 @@ namespace CrtImplementationDetails
         [SecuritySafeCritical]
         internal void AddHandler(EventHandler handler)
         {
-            bool flag = false;
+            bool lockTaken = false;
             // The handler is prepared before it is pushed, so a call during unload does not need
             // to be compiled then.
             RuntimeHelpers.PrepareConstrainedRegions();
             try
             {
                 RuntimeHelpers.PrepareConstrainedRegions();
-                Monitor.Enter((object)@lock, ref flag);
-                RuntimeHelpers.PrepareDelegate((Delegate)handler);
-                this.Push((object)handler);
+                Monitor.Enter(@lock, ref lockTaken);
+                RuntimeHelpers.PrepareDelegate(handler);
+                this.Push(handler);
             }
             finally
             {
-                if (flag)
-                    Monitor.Exit((object)@lock);
+                if (lockTaken)
+                    Monitor.Exit(@lock);
             }
         }
 
@@ -71,7 +71,7 @@ namespace CrtImplementationDetails
                 Monitor.Enter(@lock, ref lockTaken);
                 // The lock is held while the handlers run, so AddHandler waits until the whole
                 // stack has run.
-                foreach (EventHandler eventHandler in (IEnumerable)this)
+                foreach (EventHandler eventHandler in this)
                     eventHandler(source, arguments);
             }
             finally

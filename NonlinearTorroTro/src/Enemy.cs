@@ -458,7 +458,7 @@ namespace Nonlinear.TorroTro
         {
             // Summons stop while 30 summoned enemies exist, keeping bosses from flooding the
             // scene.
-            if (myScene.SummonedEnemies.Count < 30)
+            if (myScene.SummonedEnemies.Count < Base.MAX_SUMMON_COUNT)
             {
                 myScene.SummonedEnemies.Add(new RedBat(p0, p1, myScene));
             }
@@ -466,7 +466,7 @@ namespace Nonlinear.TorroTro
 
         public void SummonRedBear(float p0, float p1, float p2, float p3)
         {
-            if (myScene.SummonedEnemies.Count < 30)
+            if (myScene.SummonedEnemies.Count < Base.MAX_SUMMON_COUNT)
             {
                 myScene.SummonedEnemies.Add(new RedBear(p0, p1, myScene));
             }
@@ -474,7 +474,7 @@ namespace Nonlinear.TorroTro
 
         public void SummonRedFire(float p0, float p1, float p2, float p3)
         {
-            if (myScene.SummonedEnemies.Count < 30)
+            if (myScene.SummonedEnemies.Count < Base.MAX_SUMMON_COUNT)
             {
                 myScene.SummonedEnemies.Add(new RedFire(p0, p1, myScene));
             }
@@ -482,7 +482,7 @@ namespace Nonlinear.TorroTro
 
         public void SummonRedGhost(float p0, float p1, float p2, float p3)
         {
-            if (myScene.SummonedEnemies.Count < 30)
+            if (myScene.SummonedEnemies.Count < Base.MAX_SUMMON_COUNT)
             {
                 myScene.SummonedEnemies.Add(new RedGhost(p0, p1, myScene));
             }
@@ -490,7 +490,7 @@ namespace Nonlinear.TorroTro
 
         public void SummonRedBigPlant(float p0, float p1, float p2, float p3)
         {
-            if (myScene.SummonedEnemies.Count < 30)
+            if (myScene.SummonedEnemies.Count < Base.MAX_SUMMON_COUNT)
             {
                 myScene.SummonedEnemies.Add(new RedBigPlant(p0, p1, myScene));
             }

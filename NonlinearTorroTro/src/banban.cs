@@ -241,13 +241,13 @@ namespace Nonlinear.TorroTro
 		/// </summary>
 		void LoadBasicHitBitmaps()
 		{
-            HitBitmap.loadHitBitmapPair(JockoHitBitmaps, GraphicDirectory + "jocko-", 0, 56, 29, 64, 71, 47);
-            HitBitmap.loadHitBitmapPair(JockoHitBitmaps, GraphicDirectory + "jocko-", 1, 56, 29, 64, 71, 47);
-            HitBitmap.loadHitBitmapPair(JockoHitBitmaps, GraphicDirectory + "jocko-", 2, 56, 29, 64, 71, 47);
-            HitBitmap.loadHitBitmapPair(JockoHitBitmaps, GraphicDirectory + "jocko-", 3, 56, 29, 64, 68, 47);
-            HitBitmap.loadHitBitmapPair(JockoHitBitmaps, GraphicDirectory + "jocko-", 4, 56, 29, 64, 70, 47);
-            HitBitmap.loadHitBitmapPair(JockoHitBitmaps, GraphicDirectory + "jocko-", 5, 56, 29, 64, 71, 47);
-            HitBitmap.loadHitBitmapPair(JockoHitBitmaps, GraphicDirectory + "jocko-", 7, 39, 29, 61, 57, 47);
+            HitBitmap.loadHitBitmapPair(JockoHitBitmaps, GraphicDirectory + "jocko-", 0, 56, 29, 64, 71, JOCKO_DOFFSET);
+            HitBitmap.loadHitBitmapPair(JockoHitBitmaps, GraphicDirectory + "jocko-", 1, 56, 29, 64, 71, JOCKO_DOFFSET);
+            HitBitmap.loadHitBitmapPair(JockoHitBitmaps, GraphicDirectory + "jocko-", 2, 56, 29, 64, 71, JOCKO_DOFFSET);
+            HitBitmap.loadHitBitmapPair(JockoHitBitmaps, GraphicDirectory + "jocko-", 3, 56, 29, 64, 68, JOCKO_DOFFSET);
+            HitBitmap.loadHitBitmapPair(JockoHitBitmaps, GraphicDirectory + "jocko-", 4, 56, 29, 64, 70, JOCKO_DOFFSET);
+            HitBitmap.loadHitBitmapPair(JockoHitBitmaps, GraphicDirectory + "jocko-", 5, 56, 29, 64, 71, JOCKO_DOFFSET);
+            HitBitmap.loadHitBitmapPair(JockoHitBitmaps, GraphicDirectory + "jocko-", 7, 39, 29, 61, 57, JOCKO_DOFFSET);
 
             //ショットの種類ごとにディクショナリを作成
             ShotHitBitmaps[ShotType.Flask] = new Dictionary<int, HitBitmap>();

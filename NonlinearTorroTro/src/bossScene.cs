@@ -152,21 +152,19 @@ namespace Nonlinear.TorroTro {
 		protected override void ProcessEventCode() {
 			base.ProcessEventCode();
 			if (CurrentEvent.Code == EventCode.BeginBossBattle) {
-				// The fill-up animation starts here. 32768u is the same window message sent for
-				// each BGM change.
+				// The fill-up animation starts here.
 				this.combatCount = boss.MaxHitPoint;
 				Base.CurrentBGM = Base.bossBGM;
 				Base.PostMessage(
 					Base.WindowHandle, 
-					32768u, 
+					Base.UM_MUSICSTART, 
 					IntPtr.Zero, 
 					IntPtr.Zero
 				);
 			} 
 			
 			else if (CurrentEvent.Code == EventCode.BeginEnding) {
-				// Setting isFadingIn with fadeCount 240 fades the ending screen in over 240
-				// frames.
+				// Setting isFadingIn with fadeCount at MAXFADECOUNT fades the ending screen in.
 				isFadingIn    = true;
 				isFadingOut   = false;
 				isInEnding    = true;
@@ -174,12 +172,12 @@ namespace Nonlinear.TorroTro {
 				Base.CurrentBGM = Base.titleBGM;
 				Base.PostMessage(
 					Base.WindowHandle, 
-					32768u, 
+					Base.UM_MUSICSTART, 
 					IntPtr.Zero, 
 					IntPtr.Zero
 				);
 
-				fadeCount     = 240;
+				fadeCount     = Base.MAXFADECOUNT;
 			}
 		}
 

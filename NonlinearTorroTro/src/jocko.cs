@@ -24,9 +24,9 @@ namespace Nonlinear.TorroTro {
 		private static Jocko instance = new Jocko();
 
 		private int maxHitPoint   = 10;
-		private int hitPoint      = 10;
+		private int hitPoint      = Base.JOCKO_INITIALHITPOINT;
 		private int maxFlaskPoint = 20;
-		private int flaskPoint    = 5;	
+		private int flaskPoint    = Base.JOCKO_INITIALFLASKPOINT;	
 		
 		private bool isDashing;	// ダッシュ中ならtrue、
 															// 歩行速度ならfalse
@@ -158,11 +158,10 @@ namespace Nonlinear.TorroTro {
 					|| tilemap.IsWall(Rbx + 1, By + 1)
 					|| tilemap.IsWall(Rbx + 1, Fby)
 				) {
-					// ATTACK_HITTOP (24) doubles as the tile size here. The gap is the distance
-					// from the hitbox's right edge to the wall tile's left pixel, so x never
-					// crosses into the wall.
+					// The gap is the distance from the hitbox's right edge to the wall tile's left
+					// pixel, so x never crosses into the wall.
 					int moveSpace 
-						= (Rbx + 1) * ATTACK_HITTOP - OffsettedX
+						= (Rbx + 1) * Base.TileWidth - OffsettedX
 						- currentHitBitmap.LocalHitRight - 1;
 					x += moveSpace < vx ? moveSpace : vx;
 					if (moveSpace == 0) {
@@ -179,7 +178,7 @@ namespace Nonlinear.TorroTro {
 					// The gap to the right pixel of the wall tile is zero or negative, so taking
 					// the larger of it and vx limits leftward movement to that gap.
 					int moveSpace 
-						= Bx * ATTACK_HITTOP - OffsettedX
+						= Bx * Base.TileWidth - OffsettedX
 						- currentHitBitmap.LocalHitLeft;
 					x += moveSpace > vx ? moveSpace : vx;
 					if (moveSpace == 0) {
@@ -207,7 +206,7 @@ namespace Nonlinear.TorroTro {
 					// registers once that gap is exactly 0, which can take one more frame after
 					// the clamped move.
 					int moveSpace 
-						= (Fby + 1) * ATTACK_HITTOP - Y - Height; 
+						= (Fby + 1) * Base.TileHeight - Y - Height; 
 					y += moveSpace < vy ? moveSpace : vy;
 					if (moveSpace == 0) {
 						vy = 0;
@@ -222,7 +221,7 @@ namespace Nonlinear.TorroTro {
 					|| tilemap.IsWall(Rbx, By - 1)
 				) {
 					int moveSpace 
-						= By * ATTACK_HITTOP - hitTop;
+						= By * Base.TileHeight - hitTop;
 					y += moveSpace > vy ? moveSpace : vy;
 					if (moveSpace == 0) {
 						// A ceiling bump reflects half of the upward speed downward, e.g. -4.8
@@ -267,7 +266,7 @@ namespace Nonlinear.TorroTro {
 
 			Base.PostMessage(
 				Base.WindowHandle,
-				32771u,
+				Base.UM_PLAYSEDAMAGE,
 				IntPtr.Zero,
 				IntPtr.Zero
 			);
@@ -288,9 +287,8 @@ namespace Nonlinear.TorroTro {
 		}
 
 		public void Revive() {
-			// ATTACK_HITLEFT is 10, equal to the starting HP, so this restores full health.
-			this.hitPoint    = ATTACK_HITLEFT;
-			this.flaskPoint  = 5;
+			this.hitPoint    = Base.JOCKO_INITIALHITPOINT;
+			this.flaskPoint  = Base.JOCKO_INITIALFLASKPOINT;
 
 			this.isDashing = false;	
 			this.isLanding = false;	
@@ -364,7 +362,7 @@ namespace Nonlinear.TorroTro {
 					currentState = JockoState.Dashing;
 					Base.PostMessage(
 						Base.WindowHandle,
-						32773u,
+						Base.UM_PLAYSEDASH,
 						IntPtr.Zero,
 						IntPtr.Zero
 					);
@@ -393,7 +391,7 @@ namespace Nonlinear.TorroTro {
 					currentState = JockoState.Dashing;
 					Base.PostMessage(
 						Base.WindowHandle,
-						32773u,
+						Base.UM_PLAYSEDASH,
 						IntPtr.Zero,
 						IntPtr.Zero
 					);
@@ -415,7 +413,7 @@ namespace Nonlinear.TorroTro {
 						currentState = JockoState.Dashing;
 						Base.PostMessage(
 							Base.WindowHandle,
-							32773u,
+							Base.UM_PLAYSEDASH,
 							IntPtr.Zero,
 							IntPtr.Zero
 						);
@@ -431,7 +429,7 @@ namespace Nonlinear.TorroTro {
 						currentState = JockoState.Dashing;
 						Base.PostMessage(
 							Base.WindowHandle,
-							32773u,
+							Base.UM_PLAYSEDASH,
 							IntPtr.Zero,
 							IntPtr.Zero
 						);
@@ -461,7 +459,7 @@ namespace Nonlinear.TorroTro {
 					if (isLanding) {
 						Base.PostMessage(
 							Base.WindowHandle,
-							32772u,
+							Base.UM_PLAYSEJUMP,
 							IntPtr.Zero,
 							IntPtr.Zero
 						);
@@ -476,9 +474,9 @@ namespace Nonlinear.TorroTro {
 				return;
 			}
 			currentState = JockoState.Attacking;
-			// 24 frames here against the 6 + 18 = 24 animation frames, so the attack ends just as
-			// the pattern wraps to its first element.
-			attackCount = ATTACK_HITTOP;
+			// As long as the two animation elements, so the attack ends just as the pattern wraps
+			// to its first element.
+			attackCount = ATTACK_PREPARATION_FRAME + ATTACK_ACTION_FRAME;
 		}
 
 		// 攻撃が敵に当たるかをチェックする
@@ -515,19 +513,19 @@ namespace Nonlinear.TorroTro {
 					// Pixel corners are divided by the 24 pixel tile size to pass tile
 					// coordinates.
 					return tilemap.CheckAttack(
-						(OffsettedX + ATTACK_HITLEFT) / ATTACK_HITTOP,
-						(Y + ATTACK_HITTOP) / ATTACK_HITTOP,
-						(OffsettedX + ATTACK_HITRIGHT) / ATTACK_HITTOP,
-						(Y + ATTACK_HITBOTTOM) / ATTACK_HITTOP
+						(OffsettedX + ATTACK_HITLEFT) / Base.TileWidth,
+						(Y + ATTACK_HITTOP) / Base.TileHeight,
+						(OffsettedX + ATTACK_HITRIGHT) / Base.TileWidth,
+						(Y + ATTACK_HITBOTTOM) / Base.TileHeight
 					);
 				} else {
 					return tilemap.CheckAttack(
 						(OffsettedX + ATTACK_HITLEFT + ATTACK_DOFFSET) 
-							/ ATTACK_HITTOP,
-						(Y + ATTACK_HITTOP) / ATTACK_HITTOP,
+							/ Base.TileWidth,
+						(Y + ATTACK_HITTOP) / Base.TileHeight,
 						(OffsettedX + ATTACK_HITRIGHT + ATTACK_DOFFSET) 
-							/ ATTACK_HITTOP,
-						(Y + ATTACK_HITBOTTOM) / ATTACK_HITTOP
+							/ Base.TileWidth,
+						(Y + ATTACK_HITBOTTOM) / Base.TileHeight
 					);
 				}
 			}
@@ -547,7 +545,7 @@ namespace Nonlinear.TorroTro {
 					if (direction == Direction.Left) {
 						( (StageScene)Base.SceneManager.ActiveScene ).AllyShots.Add(
 							new ParabolicFlask(
-								X + 47 - 12,
+								X + Base.JOCKO_DOFFSET - 12,
 								Y + 19,
 								4,
 								-8,
@@ -557,7 +555,7 @@ namespace Nonlinear.TorroTro {
 					} else if (direction == Direction.Right) {
 						( (StageScene)Base.SceneManager.ActiveScene ).AllyShots.Add(
 							new ParabolicFlask(
-								X + 47 + 12,
+								X + Base.JOCKO_DOFFSET + 12,
 								Y + 19,
 								4,
 								-8,
@@ -569,7 +567,7 @@ namespace Nonlinear.TorroTro {
 					if (direction == Direction.Left) {
 						( (StageScene)Base.SceneManager.ActiveScene ).AllyShots.Add(
 							new StraightFlask(
-								X + 47 - 12,
+								X + Base.JOCKO_DOFFSET - 12,
 								Y + ATTACK_HITTOP + 3,
 								Direction.Left
 							)
@@ -577,7 +575,7 @@ namespace Nonlinear.TorroTro {
 					} else if (direction == Direction.Right) {
 						( (StageScene)Base.SceneManager.ActiveScene ).AllyShots.Add(
 							new StraightFlask(
-								X + 47 + 12,
+								X + Base.JOCKO_DOFFSET + 12,
 								Y + ATTACK_HITTOP + 3,
 								Direction.Right
 							)
@@ -655,23 +653,21 @@ namespace Nonlinear.TorroTro {
 		}
 
 		public void Warp(int x, int y) {
-			// 47 is the horizontal offset between the sprite origin and the tile the hero warps
-			// to. The same 47 anchors the flask spawn point.
-			this.x = x * ATTACK_HITTOP - 47;
-			this.y = y * ATTACK_HITTOP;
+			this.x = x * Base.TileWidth - Base.JOCKO_DOFFSET;
+			this.y = y * Base.TileHeight;
 			UpdateHitBox();
 		}
 		/*----------------------------------------------------------
 			METHODS (6) - PROPERTIES
 		----------------------------------------------------------*/
-		private int Bx { get { return HitLeft / ATTACK_HITTOP; } }
-		private int By { get { return HitTop / ATTACK_HITTOP; } }
-		private int Rbx { get { return HitRight / ATTACK_HITTOP; } }
+		private int Bx { get { return HitLeft / Base.TileWidth; } }
+		private int By { get { return HitTop / Base.TileHeight; } }
+		private int Rbx { get { return HitRight / Base.TileWidth; } }
 		/// <summary>
 		/// Fby uses the bitmap bottom minus one, so a sprite exactly flush with a tile top stays in
 		/// the row above.
 		/// </summary>
-		private int Fby { get {return (Y + Height - 1) / ATTACK_HITTOP; } }
+		private int Fby { get {return (Y + Height - 1) / Base.TileHeight; } }
 
 		public int MaxHitPoint {
 			get { return this.maxHitPoint; }

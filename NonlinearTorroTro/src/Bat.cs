@@ -20,8 +20,8 @@ namespace Nonlinear.TorroTro
 			if (!enemyHitBitmaps.ContainsKey(enemyType))
 			{
 				enemyHitBitmaps[enemyType] = new Dictionary<int, HitBitmap>();
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], "data/Character/e-bat-", 0, 1, 3, 20, 22, -3);
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], "data/Character/e-bat-", 1, 1, 3, 20, 23, -3);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], Base.GraphicDirectory + "e-bat-", 0, 1, 3, 20, 22, -3);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], Base.GraphicDirectory + "e-bat-", 1, 1, 3, 20, 23, -3);
 			}
 			m.MotionList = new List<MotionElement>();
 			// One loop lasts 32+64+32+64 = 192 frames; GoDown and GoUp both run 64 frames at speed

@@ -19,10 +19,10 @@ namespace Nonlinear.TorroTro
 			if (!enemyHitBitmaps.ContainsKey(enemyType))
 			{
 				enemyHitBitmaps[enemyType] = new Dictionary<int, HitBitmap>();
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], "data/Character/e-bear-", 0, 7, 0, 16, 23, 0);
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], "data/Character/e-bear-", 1, 7, 0, 16, 23, 0);
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], "data/Character/e-bear-", 2, 7, 0, 16, 23, 0);
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], "data/Character/e-bear-", 3, 7, 0, 16, 23, 0);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], Base.GraphicDirectory + "e-bear-", 0, 7, 0, 16, 23, 0);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], Base.GraphicDirectory + "e-bear-", 1, 7, 0, 16, 23, 0);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], Base.GraphicDirectory + "e-bear-", 2, 7, 0, 16, 23, 0);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], Base.GraphicDirectory + "e-bear-", 3, 7, 0, 16, 23, 0);
 			}
 			// Idle
 			motionPatternDictionary[EnemyState.Idle] = new MotionPattern();

@@ -17,8 +17,8 @@ namespace Nonlinear.TorroTro
 			if (!enemyHitBitmaps.ContainsKey(enemyType))
 			{
 				enemyHitBitmaps[enemyType] = new Dictionary<int, HitBitmap>();
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], "data/Character/e-bigplant-", 0, 6, 2, 25, 47, 0);
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], "data/Character/e-bigplant-", 1, 6, 2, 25, 47, 0);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], Base.GraphicDirectory + "e-bigplant-", 0, 6, 2, 25, 47, 0);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], Base.GraphicDirectory + "e-bigplant-", 1, 6, 2, 25, 47, 0);
 			}
 			motionPatternDictionary[EnemyState.Idle] = new MotionPattern();
 			motionPatternDictionary[EnemyState.Idle].MotionList = new List<MotionElement>

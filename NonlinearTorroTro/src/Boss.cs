@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Drawing;
 namespace Nonlinear.TorroTro {
 	class Boss : TerrestrialEnemy {
-		Bitmap baseBitmap = new Bitmap("data/Character/e-boss-0.png");
+		Bitmap baseBitmap = new Bitmap(Base.GraphicDirectory + "e-boss-0.png");
 		Graphics baseGraphic;
 		public Boss(float x, float y, StageScene myScene) : base(x, y, myScene) {
 			// Mirrored once at construction so the death crumble, drawn through this bitmap, faces
@@ -16,13 +16,13 @@ namespace Nonlinear.TorroTro {
 				enemyHitBitmaps[this.enemyType] = new Dictionary<int, HitBitmap>();
 				// Hit bitmaps are cached per enemy type in a shared dictionary, so only the first
 				// boss built loads frames 0 to 6; later instances reuse them.
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[this.enemyType], "data/Character/e-boss-", 0, 16, 8, 31, 47);
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[this.enemyType], "data/Character/e-boss-", 1, 16, 8, 31, 47);
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[this.enemyType], "data/Character/e-boss-", 2, 16, 8, 31, 47);
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[this.enemyType], "data/Character/e-boss-", 3, 16, 8, 31, 47);
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[this.enemyType], "data/Character/e-boss-", 4, 16, 8, 31, 47);
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[this.enemyType], "data/Character/e-boss-", 5, 16, 8, 31, 47);
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[this.enemyType], "data/Character/e-boss-", 6, 16, 8, 31, 47);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[this.enemyType], Base.GraphicDirectory + "e-boss-", 0, 16, 8, 31, 47);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[this.enemyType], Base.GraphicDirectory + "e-boss-", 1, 16, 8, 31, 47);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[this.enemyType], Base.GraphicDirectory + "e-boss-", 2, 16, 8, 31, 47);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[this.enemyType], Base.GraphicDirectory + "e-boss-", 3, 16, 8, 31, 47);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[this.enemyType], Base.GraphicDirectory + "e-boss-", 4, 16, 8, 31, 47);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[this.enemyType], Base.GraphicDirectory + "e-boss-", 5, 16, 8, 31, 47);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[this.enemyType], Base.GraphicDirectory + "e-boss-", 6, 16, 8, 31, 47);
 			}
 			// The idle pattern runs only when reached by state; UpdateState leaves Idle for
 			// Pattern1 as soon as the hero is within range.

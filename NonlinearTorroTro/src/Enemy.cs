@@ -42,8 +42,8 @@ namespace Nonlinear.TorroTro
         /// </summary>
         protected Enemy(float x, float y, StageScene myScene, Direction direction = Direction.Left)
         {
-            this.initialX = x*24;
-            this.initialY = y*24;
+            this.initialX = x*Base.TileWidth;
+            this.initialY = y*Base.TileHeight;
             this.initialDirection = direction;
             this.myScene = myScene;
             this.enemyHitBitmaps = myScene.EnemyHitBitmaps;
@@ -284,8 +284,8 @@ namespace Nonlinear.TorroTro
             {
                 // Aims by distance: 240 pixels away gives horizontal speed 10; the vertical start
                 // speed is -5 raised or lowered by one per tile of height difference.
-                var aimVx = Math.Abs(DistanceXFromJocko)/24;
-                var aimVy = -5 - DistanceYFromJocko/24;
+                var aimVx = Math.Abs(DistanceXFromJocko)/Base.TileWidth;
+                var aimVy = -5 - DistanceYFromJocko/Base.TileHeight;
                 if (direction == Direction.Left)
                 {
                     myScene.EnemyShots.Add(new ParabolicApple(X - 12, Y, aimVx, aimVy, Direction.Left,
@@ -546,7 +546,7 @@ namespace Nonlinear.TorroTro
                 {
                     // Pixels left before the right hit edge touches the wall tile; the move is
                     // clamped to it, and only when already flush does the wall AI fire.
-                    int wallX = (Rbx + 1)*24 - OffsettedX - currentHitBitmap.LocalHitRight - 1;
+                    int wallX = (Rbx + 1)*Base.TileWidth - OffsettedX - currentHitBitmap.LocalHitRight - 1;
                     x += wallX < vx ? wallX : vx;
                     if (wallX == 0)
                     {
@@ -568,7 +568,7 @@ namespace Nonlinear.TorroTro
             {
                 if (tilemap.IsWall(Bx - 1, By) || tilemap.IsWall(Bx - 1, Fby))
                 {
-                    int wallX = Bx*24 - OffsettedX - currentHitBitmap.LocalHitLeft;
+                    int wallX = Bx*Base.TileWidth - OffsettedX - currentHitBitmap.LocalHitLeft;
                     x += wallX > vx ? wallX : vx;
                     if (wallX == 0)
                     {
@@ -592,7 +592,7 @@ namespace Nonlinear.TorroTro
                 {
                     // Gap to the floor tile; on landing gravity resets and walkers lose 0.15 of
                     // horizontal speed per frame as friction.
-                    int wallY = (Fby + 1)*24 - Y - Height;
+                    int wallY = (Fby + 1)*Base.TileHeight - Y - Height;
                     y += wallY < vy ? wallY : vy;
                     if (wallY == 0)
                     {
@@ -614,7 +614,7 @@ namespace Nonlinear.TorroTro
             {
                 if (tilemap.IsWall(Bx, By - 1) || tilemap.IsWall(Rbx, By - 1))
                 {
-                    int wallY = By*24 - hitTop;
+                    int wallY = By*Base.TileHeight - hitTop;
                     y += wallY > vy ? wallY : vy;
                     if (wallY == 0)
                     {
@@ -713,23 +713,23 @@ namespace Nonlinear.TorroTro
 
         private int Bx
         {
-            get { return hitLeft/24; }
+            get { return hitLeft/Base.TileWidth; }
         }
 
         private int By
         {
-            get { return hitTop/24; }
+            get { return hitTop/Base.TileHeight; }
         }
 
         private int Rbx
         {
-            get { return hitRight/24; }
+            get { return hitRight/Base.TileWidth; }
         }
 
         private int Fby
         {
             // Tile row of the bottom pixel of the sprite, using Height rather than the hit box.
-            get { return ((int) y + Height - 1)/24; }
+            get { return ((int) y + Height - 1)/Base.TileHeight; }
         }
 
         public int HitPoint
@@ -814,7 +814,7 @@ namespace Nonlinear.TorroTro
             if (!enemyHitBitmaps.ContainsKey(enemyType))
             {
                 enemyHitBitmaps[enemyType] = new Dictionary<int, HitBitmap>();
-                HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], "data/Character/e-ghost-", 0, 3,
+                HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], Base.GraphicDirectory + "e-ghost-", 0, 3,
                                             3, 20, 18);
             }
 
@@ -889,7 +889,7 @@ namespace Nonlinear.TorroTro
             if (!enemyHitBitmaps.ContainsKey(enemyType))
             {
                 enemyHitBitmaps[enemyType] = new Dictionary<int, HitBitmap>();
-                HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], "data/Character/e-redghost-", 0,
+                HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], Base.GraphicDirectory + "e-redghost-", 0,
                                             3, 3, 20, 18);
             }
 

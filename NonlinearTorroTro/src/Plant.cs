@@ -17,8 +17,8 @@ namespace Nonlinear.TorroTro
 			if (!enemyHitBitmaps.ContainsKey(enemyType))
 			{
 				enemyHitBitmaps[enemyType] = new Dictionary<int, HitBitmap>();
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], "data/Character/e-plant-", 0, 2, 0, 21, 23, 0);
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], "data/Character/e-plant-", 1, 2, 0, 21, 23, 0);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], Base.GraphicDirectory + "e-plant-", 0, 2, 0, 21, 23, 0);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], Base.GraphicDirectory + "e-plant-", 1, 2, 0, 21, 23, 0);
 			}
 			motionPatternDictionary[EnemyState.Idle] = new MotionPattern();
 			// GoLeft and GoRight both run 192 frames at 0.5, moving 96 each way, so the patrol

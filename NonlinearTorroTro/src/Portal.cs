@@ -39,8 +39,8 @@ namespace Nonlinear.TorroTro
             : base(stageName, destX, destY)
         {
             // E.g. tile (2, 3) gives x 55, y 114 and a hit box 8 wide, 5 tall.
-            this.x = x*24 + 7;
-            this.y = y*24 + 42;
+            this.x = x*Base.TileWidth + 7;
+            this.y = y*Base.TileHeight + 42;
             hitLeft = (int) this.x;
             hitTop = (int) this.y;
             hitRight = hitLeft + 8;
@@ -53,8 +53,8 @@ namespace Nonlinear.TorroTro
         public StageEntrancePortal(float x, float y, string stageName, int destX, int destY)
             : base(stageName, destX, destY)
         {
-            this.x = x*24 + 12;
-            this.y = y*24 + 66;
+            this.x = x*Base.TileWidth + 12;
+            this.y = y*Base.TileHeight + 66;
             hitLeft = (int) this.x;
             hitTop = (int) this.y;
             hitRight = hitLeft + 24;
@@ -67,8 +67,8 @@ namespace Nonlinear.TorroTro
         public CaveEntrancePortal(float x, float y, string stageName, int destX, int destY)
             : base(stageName, destX, destY)
         {
-            this.x = x*24 + 33;
-            this.y = y*24 + 66;
+            this.x = x*Base.TileWidth + 33;
+            this.y = y*Base.TileHeight + 66;
             hitLeft = (int) this.x;
             hitTop = (int) this.y;
             hitRight = hitLeft + 7;
@@ -85,8 +85,8 @@ namespace Nonlinear.TorroTro
         public VirtualLeftwardPortal(float x, float y, string stageName, int destX, int destY)
             : base(stageName, destX, destY)
         {
-            this.x = x*24;
-            this.y = y*24;
+            this.x = x*Base.TileWidth;
+            this.y = y*Base.TileHeight;
             hitLeft = (int) this.x;
             hitTop = (int) this.y;
             hitRight = hitLeft + 1;
@@ -102,8 +102,8 @@ namespace Nonlinear.TorroTro
         public VirtualRightwardPortal(float x, float y, string stageName, int destX, int destY)
             : base(stageName, destX, destY)
         {
-            this.x = x*24 + 22;
-            this.y = y*24;
+            this.x = x*Base.TileWidth + 22;
+            this.y = y*Base.TileHeight;
             hitLeft = (int) this.x;
             hitTop = (int) this.y;
             hitRight = hitLeft + 23;

@@ -15,8 +15,8 @@ namespace Nonlinear.TorroTro
 			if (!enemyHitBitmaps.ContainsKey(enemyType))
 			{
 				enemyHitBitmaps[enemyType] = new Dictionary<int, HitBitmap>();
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], "data/Character/e-redbat-", 0, 1, 3, 20, 22, -3);
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], "data/Character/e-redbat-", 1, 1, 3, 20, 22, -3);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], Base.GraphicDirectory + "e-redbat-", 0, 1, 3, 20, 22, -3);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], Base.GraphicDirectory + "e-redbat-", 1, 1, 3, 20, 22, -3);
 			}
 			maxHitPoint = 1;
 			motionPatternDictionary[EnemyState.Idle] = new MotionPattern();

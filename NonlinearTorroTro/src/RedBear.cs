@@ -18,10 +18,10 @@ namespace Nonlinear.TorroTro
 			if (!enemyHitBitmaps.ContainsKey(enemyType))
 			{
 				enemyHitBitmaps[enemyType] = new Dictionary<int, HitBitmap>();
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], "data/Character/e-redbear-", 0, 7, 0, 16, 23, 0);
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], "data/Character/e-redbear-", 1, 7, 0, 16, 23, 0);
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], "data/Character/e-redbear-", 2, 7, 0, 16, 23, 0);
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], "data/Character/e-redbear-", 3, 7, 0, 16, 23, 0);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], Base.GraphicDirectory + "e-redbear-", 0, 7, 0, 16, 23, 0);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], Base.GraphicDirectory + "e-redbear-", 1, 7, 0, 16, 23, 0);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], Base.GraphicDirectory + "e-redbear-", 2, 7, 0, 16, 23, 0);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], Base.GraphicDirectory + "e-redbear-", 3, 7, 0, 16, 23, 0);
 			}
 			motionPatternDictionary[EnemyState.Idle] = new MotionPattern();
 			MotionPattern ai = motionPatternDictionary[EnemyState.Idle];

@@ -18,7 +18,7 @@ namespace Nonlinear.TorroTro
 			if (!enemyHitBitmaps.ContainsKey(enemyType))
 			{
 				enemyHitBitmaps[enemyType] = new Dictionary<int, HitBitmap>();
-				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], "data/Character/e-redfire-", 0, 5, 5, 18, 18, 0);
+				HitBitmap.loadHitBitmapPair(enemyHitBitmaps[enemyType], Base.GraphicDirectory + "e-redfire-", 0, 5, 5, 18, 18, 0);
 			}
 			// Idle
 			motionPatternDictionary[EnemyState.Idle] = new MotionPattern();

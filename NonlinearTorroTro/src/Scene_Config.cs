@@ -85,7 +85,7 @@ namespace Nonlinear.TorroTro
         }
         private void DrawBackground()  // 背景描画
         {
-            buffer.FillRectangle(mySkyBlueBrush, 0, 0, 640, 480);
+            buffer.FillRectangle(mySkyBlueBrush, 0, 0, Base.ScreenWidth, Base.ScreenHeight);
         }
         private void DrawData()  // 各パラメータ描画
         {
@@ -116,7 +116,7 @@ namespace Nonlinear.TorroTro
                 DrawKeyConfig("フラスコ(直線)", KeyConfigIndex.Shoot);
                 buffer.DrawString("フラスコ(放物線)", InnerCommandFont, Brushes.White, X_INNER_COMMAND, yOuterCommands[3] + 3 + KEY_CONFIG_INTERVAL * 4, LeftFormat);
                 // The parabolic shot is drawn as the Shoot key plus the ParabolicShoot key.
-                buffer.DrawString("( " + Base.KeyAssignmentList[3] + " + ) " + Base.KeyAssignmentList[4], InnerCommandFont, Brushes.White, X_RIGHTMOST, yOuterCommands[3] + 3 + KEY_CONFIG_INTERVAL * 4, RightFormat);
+                buffer.DrawString("( " + Base.KeyAssignmentList[(int)KeyConfigIndex.Shoot] + " + ) " + Base.KeyAssignmentList[(int)KeyConfigIndex.ParabolicShoot], InnerCommandFont, Brushes.White, X_RIGHTMOST, yOuterCommands[3] + 3 + KEY_CONFIG_INTERVAL * 4, RightFormat);
                 DrawKeyConfig("移動(左)", KeyConfigIndex.MoveLeft);
                 DrawKeyConfig("移動(右)", KeyConfigIndex.MoveRight);
                 DrawKeyConfig("扉に入る", KeyConfigIndex.Enter);
@@ -265,7 +265,7 @@ namespace Nonlinear.TorroTro
         {
             // File.OpenWrite does not truncate, so any old bytes past the new length stay in the
             // file.
-            using (BinaryWriter writer = new BinaryWriter(File.OpenWrite("config.cfg")))
+            using (BinaryWriter writer = new BinaryWriter(File.OpenWrite(Base.ConfigDataFile)))
             {
                 writer.Write(Base.BGMVolume);
                 writer.Write(Base.SEVolume);

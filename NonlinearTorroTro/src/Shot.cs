@@ -94,7 +94,7 @@ namespace Nonlinear.TorroTro
         /// <summary>
         /// Tile size is 24 px. The hit box edges are turned into tile indices.
         /// </summary>
-        public void BreakBlock(Tilemap tilemap) => tilemap.CheckAttack(hitLeft / 24, hitTop / 24, hitRight / 24, hitBottom / 24);
+        public void BreakBlock(Tilemap tilemap) => tilemap.CheckAttack(hitLeft / Base.TileWidth, hitTop / Base.TileHeight, hitRight / Base.TileWidth, hitBottom / Base.TileHeight);
         public void Crush()        // 壊れ行為
         {
             currentState = ShotState.Breaking;
@@ -110,17 +110,17 @@ namespace Nonlinear.TorroTro
         public bool IsOutOfCamera(int cameraX, int cameraY)
         {
             // The screen is 640x480. Any part still on screen counts as inside.
-            if (hitRight < cameraX || hitLeft >= cameraX + 640 || hitTop >= cameraY + 480 || hitBottom < cameraY) return true;
+            if (hitRight < cameraX || hitLeft >= cameraX + Base.ScreenWidth || hitTop >= cameraY + Base.ScreenHeight || hitBottom < cameraY) return true;
             return false;
         }
 
         // ゲッター
         public bool IsPresent => isPresent;
         public ShotState CurrentState => currentState;
-        protected int Bx => hitLeft / 24;
-        protected int By => hitTop / 24;
-        protected int Rbx => hitRight / 24;
-        protected int Fby => hitBottom / 24;
+        protected int Bx => hitLeft / Base.TileWidth;
+        protected int By => hitTop / Base.TileHeight;
+        protected int Rbx => hitRight / Base.TileWidth;
+        protected int Fby => hitBottom / Base.TileHeight;
     }
     class StraightShot : Shot  // 煉瓦壁系に当たり判定を持つショット
     {

@@ -52,7 +52,7 @@ namespace Nonlinear.TorroTro
         }
         private void DrawBackground()  // 背景描画
         {
-            buffer.FillRectangle(mySkyBlueBrush, 0, 0, 640, 480);
+            buffer.FillRectangle(mySkyBlueBrush, 0, 0, Base.ScreenWidth, Base.ScreenHeight);
         }
         private void DrawData()  // タイトルと各Command描画
         {

@@ -192,7 +192,7 @@ namespace Nonlinear.TorroTro
 				// FPSFlag as Int32, then nine key codes as Int32, for 1 + 1 + 4 + 9 × 4 = 42
 				// bytes. A shorter file throws EndOfStreamException.
 				FPSFlag = br.ReadInt32();
-				for (int i = 0; i <= 8; i++)
+				for (int i = 0; i <= (int)KeyConfigIndex.Pause; i++)
 				{
 					KeyAssignmentList[i] = (Keys)br.ReadInt32();
 				}
@@ -606,7 +606,7 @@ namespace Nonlinear.TorroTro
         /// </summary>
         void LoadTilemapData(string stageName)
         {
-            using (StreamReader sr = new StreamReader("data/Map/" + stageName + ".txt"))
+            using (StreamReader sr = new StreamReader(Base.MapDirectory + stageName + ".txt"))
             {
                 int i = 0;
                 // The scene registered under the same name as the map file must be a StageScene,

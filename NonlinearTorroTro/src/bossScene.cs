@@ -36,10 +36,10 @@ namespace Nonlinear.TorroTro {
 			BGM defaultBGM) 
 			: base(stageID, stageName, background, defaultBGM)
 		{
-			this.bossHPBitmap = new Bitmap("data/System/bossHP16.png");
+			this.bossHPBitmap = new Bitmap(Base.SystemGraphicDirectory + "bossHP16.png");
 			this.bossHPBitmap.MakeTransparent(Color.Magenta);
 			this.bossDamagedHPBitmap 
-				= new Bitmap("data/System/bossHP16g.png");
+				= new Bitmap(Base.SystemGraphicDirectory + "bossHP16g.png");
 			this.bossDamagedHPBitmap.MakeTransparent(Color.Magenta);
 
 			this.boss = new Boss(3.7f, 14, this);
@@ -271,7 +271,7 @@ namespace Nonlinear.TorroTro {
 			if (this.isInEnding) {
 				// The ending image is loaded on first use only and then kept.
 				if (this.endingBitmap == null) {
-					this.endingBitmap = new Bitmap("data/System/ending.png");
+					this.endingBitmap = new Bitmap(Base.SystemGraphicDirectory + "ending.png");
 				}
 				buffer.DrawImage(this.endingBitmap, 0, 0);
 				buffer.DrawString(

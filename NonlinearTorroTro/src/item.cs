@@ -16,7 +16,7 @@ namespace Nonlinear.TorroTro {
 		public Item(
 			float x, 
 			float y) 
-			: base(x * 24, y * 24)
+			: base(x * Base.TileWidth, y * Base.TileHeight)
 		{			
 			// Four steps of 16 ticks each (0, 1, 2, 1) give a ping-pong bob that repeats every 64
 			// updates.

@@ -349,7 +349,6 @@ namespace Nonlinear.TorroTro {
 			};
 			// Reuses the Dying pattern object set up by the base class and replaces its list; the
 			// 300 frames outlast the 260-frame crumble countdown.
-			this.motionPatternDictionary[EnemyState.Dying].MotionList = null;
 			this.motionPatternDictionary[EnemyState.Dying].MotionList = new List<MotionElement>{
 				new MotionElement(new Motion(Stay), 300, 
 					new AnimationPattern(0)
@@ -435,7 +434,7 @@ namespace Nonlinear.TorroTro {
 				// each 20-frame step. Example: damageCount 259 uses frame 13 - 12 = 1.
 				if(this.damageCount % 20 < Base.FPSFlag){
 					this.baseGraphic = Graphics.FromImage(this.baseBitmap);
-					this.baseGraphic.DrawImage(Base.DisappearingBitmaps[13-(int)(this.damageCount/20)], 0, 0);
+					this.baseGraphic.DrawImage(Base.DisappearingBitmaps[13-this.damageCount/20], 0, 0);
 					this.baseGraphic.Dispose();
 					// The newly drawn crumble frame brings magenta back, so it is keyed out again.
 					this.baseBitmap.MakeTransparent(Color.Magenta);

@@ -138,7 +138,7 @@ namespace Nonlinear.TorroTro
         }
 
         // ReSharper disable UnusedMember.Local
-        #region ggggggggggggggggggggggggggggggg
+        #region motions
 
         public void Drift(float p0, float p1, float p2, float p3)
         {

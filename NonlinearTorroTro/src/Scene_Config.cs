@@ -91,14 +91,14 @@ namespace Nonlinear.TorroTro
         {
             {   // BGM音量描画
                 buffer.DrawString("BGM音量", OuterCommandFont, Brushes.White, X_OUTER_COMMAND, yOuterCommands[0], LeftFormat);
-                buffer.FillRectangle(Brushes.LightGray, X_VOLUME_BAR, yOuterCommands[0] + 9, LENGTH_VOLUME_BAR, NUM_INNERCOMMAND);
+                buffer.FillRectangle(Brushes.LightGray, X_VOLUME_BAR, yOuterCommands[0] + 9, LENGTH_VOLUME_BAR, 10);
                 // The knob is 10 wide and centred on the value: 50 gives 260+150-5 = 405.
-                buffer.FillRectangle(Brushes.Gray, X_VOLUME_BAR + Base.BGMVolume * LENGTH_VOLUME_BAR / 100 - 5, yOuterCommands[0], NUM_INNERCOMMAND, 28);
+                buffer.FillRectangle(Brushes.Gray, X_VOLUME_BAR + Base.BGMVolume * LENGTH_VOLUME_BAR / 100 - 5, yOuterCommands[0], 10, 28);
             }
             {   // SE音量描画
                 buffer.DrawString("SE音量", OuterCommandFont, Brushes.White, X_OUTER_COMMAND, yOuterCommands[1], LeftFormat);
-                buffer.FillRectangle(Brushes.LightGray, X_VOLUME_BAR, yOuterCommands[1] + 9, LENGTH_VOLUME_BAR, NUM_INNERCOMMAND);
-                buffer.FillRectangle(Brushes.Gray, X_VOLUME_BAR + Base.SEVolume * LENGTH_VOLUME_BAR / 100 - 5, yOuterCommands[1], NUM_INNERCOMMAND, 28);
+                buffer.FillRectangle(Brushes.LightGray, X_VOLUME_BAR, yOuterCommands[1] + 9, LENGTH_VOLUME_BAR, 10);
+                buffer.FillRectangle(Brushes.Gray, X_VOLUME_BAR + Base.SEVolume * LENGTH_VOLUME_BAR / 100 - 5, yOuterCommands[1], 10, 28);
             }
             {     // FPS表示
                 buffer.DrawString("FPS", OuterCommandFont, Brushes.White, X_OUTER_COMMAND, yOuterCommands[2], LeftFormat);
@@ -207,13 +207,13 @@ namespace Nonlinear.TorroTro
                                 Base.SEVolume -= (byte)(Base.SEVolume > 0 ? 1 : 0);
                                 Base.SetSEVolume();
                                 // Plays a sound so the new SE level can be heard.
-                                Base.PostMessage(Base.WindowHandle, Base.UM_PLAYSEJUMP, (IntPtr)0, (IntPtr)0);
+                                Base.PostMessage(Base.WindowHandle, Base.UM_PLAYSEJUMP, IntPtr.Zero, IntPtr.Zero);
                             }
                             else if (keyManager.KeyPressed(Keys.Right, 2, 10, 1))
                             {
                                 Base.SEVolume += (byte)(Base.SEVolume < 100 ? 1 : 0);
                                 Base.SetSEVolume();
-                                Base.PostMessage(Base.WindowHandle, Base.UM_PLAYSEJUMP, (IntPtr)0, (IntPtr)0);
+                                Base.PostMessage(Base.WindowHandle, Base.UM_PLAYSEJUMP, IntPtr.Zero, IntPtr.Zero);
                             }
                             else if (keyManager.KeyPressedOnce(Keys.Return)) isInMenu = false;
                             break;

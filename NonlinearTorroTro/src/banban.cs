@@ -204,10 +204,10 @@ namespace Nonlinear.TorroTro
 		/// </summary>
 		public static void InitializeConfig()
 		{
-			// Volumes are on a 0–100 scale that is multiplied by 0.01, so the default of Fps (60)
-			// gives a volume of 0.6.
-			BGMVolume = Fps;
-			SEVolume = Fps;
+			// Volumes are on a 0–100 scale that is multiplied by 0.01, so the default of 60 gives
+			// a volume of 0.6.
+			BGMVolume = 60;
+			SEVolume = 60;
 			FPSFlag = 1;
             KeyAssignmentList[(int)KeyConfigIndex.Dash] = Keys.ShiftKey;
             KeyAssignmentList[(int)KeyConfigIndex.Jump] = Keys.Space;
@@ -492,7 +492,7 @@ namespace Nonlinear.TorroTro
 
             switch ((uint)m.Msg)
             {
-                case (uint)UM_MUSICSTART:    //カスタムメッセージでBGMの再生を開始する
+                case UM_MUSICSTART:    //カスタムメッセージでBGMの再生を開始する
                     // Posting UM_MUSICSTART again with the same BGM leaves the current stream
                     // playing without restarting it. Setting CurrentBGM to null and posting the
                     // message stops the music, because the old stream is disposed and no new one
@@ -518,23 +518,23 @@ namespace Nonlinear.TorroTro
                     }
                     break;
 
-                case (uint)UM_PLAYSEATTACK:
+                case UM_PLAYSEATTACK:
                     seDictionary["attack.wav"].Start();
                     break;
 
-                case (uint)UM_PLAYSEDAMAGE:
+                case UM_PLAYSEDAMAGE:
                     seDictionary["damage.wav"].Start();
                     break;
 
-                case (uint)UM_PLAYSEJUMP:
+                case UM_PLAYSEJUMP:
                     seDictionary["jump.wav"].Start();
                     break;
                                   
-                case (uint)UM_PLAYSECRUSH:
+                case UM_PLAYSECRUSH:
                     seDictionary["crush.wav"].Start();
                     break;
 
-                case (uint)UM_PLAYSEOBTAIN:
+                case UM_PLAYSEOBTAIN:
                     seDictionary["obtain.wav"].Start();
                     break;
 
@@ -642,9 +642,7 @@ namespace Nonlinear.TorroTro
                                     items.Add(new Herb(j, i, 7));
                                     break;
                                 }
-                                string str;
-                                str = word.Substring(1);
-                                items.Add(new Herb(j, i, int.Parse(str)));
+                                items.Add(new Herb(j, i, int.Parse(word.Substring(1))));
                                 row.Add(0);
                                 break;
                             case 'P':    // ポーション
@@ -658,13 +656,10 @@ namespace Nonlinear.TorroTro
                                     row.Add(74);
                                     break;
                                 }
-                                string movements;
-                                string[] movs;
                                 // Portal fields are "D", then a type letter, then one skipped
                                 // character, then "stage-x-y". The stage is taken as a string, and
                                 // the two numbers must parse as int or int.Parse throws.
-                                movements = word.Substring(3);
-                                movs = movements.Split('-');
+                                string[] movs = word.Substring(3).Split('-');
                                 switch (word[1])
                                 {
                                     case 's':    // ステージ入口
@@ -693,8 +688,7 @@ namespace Nonlinear.TorroTro
                                 }
                                 break;
                             case 'E':    // 敵
-                                string enemyID;
-                                enemyID = word.Substring(1);
+                                string enemyID = word.Substring(1);
                                 switch (enemyID)
                                 {
                                     case "1":    // 植物

@@ -26,10 +26,10 @@ namespace Nonlinear.TorroTro
 			m.MotionList = new List<MotionElement>();
 			// One loop lasts 32+64+32+64 = 192 frames; GoDown and GoUp both run 64 frames at speed
 			// 1, so the bat returns to its start height.
-			m.MotionList.Add(new MotionElement(new Motion(new ActionMethod(Stay), 0, 0, 0, 0), 32, new AnimationPattern(new int[,] { { 0, 16 }, { 1, 16 } })));
-			m.MotionList.Add(new MotionElement(new Motion(new ActionMethod(GoDown), 1, 0, 0, 0), 64, new AnimationPattern(new int[,] { { 0, 16 }, { 1, 16 } })));
-			m.MotionList.Add(new MotionElement(new Motion(new ActionMethod(Stay), 0, 0, 0, 0), 32, new AnimationPattern(new int[,] { { 0, 16 }, { 1, 16 } })));
-			m.MotionList.Add(new MotionElement(new Motion(new ActionMethod(GoUp), 1, 0, 0, 0), 64, new AnimationPattern(new int[,] { { 0, 16 }, { 1, 16 } })));
+			m.MotionList.Add(new MotionElement(new Motion(Stay, 0, 0, 0, 0), 32, new AnimationPattern(new int[,] { { 0, 16 }, { 1, 16 } })));
+			m.MotionList.Add(new MotionElement(new Motion(GoDown, 1, 0, 0, 0), 64, new AnimationPattern(new int[,] { { 0, 16 }, { 1, 16 } })));
+			m.MotionList.Add(new MotionElement(new Motion(Stay, 0, 0, 0, 0), 32, new AnimationPattern(new int[,] { { 0, 16 }, { 1, 16 } })));
+			m.MotionList.Add(new MotionElement(new Motion(GoUp, 1, 0, 0, 0), 64, new AnimationPattern(new int[,] { { 0, 16 }, { 1, 16 } })));
 			// Initialize runs last, after every pattern and the hit points are set.
 			Initialize();
 		}

@@ -30,28 +30,28 @@ namespace Nonlinear.TorroTro
 			ai.MotionList = new List<MotionElement>();
 			// Idle steps left 72, right 24, left 24, right 72 at speed 1, a net of zero, so the
 			// bear stays around its spawn point.
-			ai.MotionList.Add(new MotionElement(new Motion(new ActionMethod(Stay), 0, 0, 0, 0), 60, new AnimationPattern(0)));
-			ai.MotionList.Add(new MotionElement(new Motion(new ActionMethod(GoLeft), 1, 0, 0, 0), 72, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })));
-			ai.MotionList.Add(new MotionElement(new Motion(new ActionMethod(Stay), 0, 0, 0, 0), 30, new AnimationPattern(0)));
-			ai.MotionList.Add(new MotionElement(new Motion(new ActionMethod(GoRight), 1, 0, 0, 0), 24, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })));
-			ai.MotionList.Add(new MotionElement(new Motion(new ActionMethod(Stay), 0, 0, 0, 0), 60, new AnimationPattern(0)));
-			ai.MotionList.Add(new MotionElement(new Motion(new ActionMethod(GoLeft), 1, 0, 0, 0), 24, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })));
-			ai.MotionList.Add(new MotionElement(new Motion(new ActionMethod(Stay), 0, 0, 0, 0), 80, new AnimationPattern(0)));
-			ai.MotionList.Add(new MotionElement(new Motion(new ActionMethod(GoRight), 1, 0, 0, 0), 72, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })));
+			ai.MotionList.Add(new MotionElement(new Motion(Stay, 0, 0, 0, 0), 60, new AnimationPattern(0)));
+			ai.MotionList.Add(new MotionElement(new Motion(GoLeft, 1, 0, 0, 0), 72, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })));
+			ai.MotionList.Add(new MotionElement(new Motion(Stay, 0, 0, 0, 0), 30, new AnimationPattern(0)));
+			ai.MotionList.Add(new MotionElement(new Motion(GoRight, 1, 0, 0, 0), 24, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })));
+			ai.MotionList.Add(new MotionElement(new Motion(Stay, 0, 0, 0, 0), 60, new AnimationPattern(0)));
+			ai.MotionList.Add(new MotionElement(new Motion(GoLeft, 1, 0, 0, 0), 24, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })));
+			ai.MotionList.Add(new MotionElement(new Motion(Stay, 0, 0, 0, 0), 80, new AnimationPattern(0)));
+			ai.MotionList.Add(new MotionElement(new Motion(GoRight, 1, 0, 0, 0), 72, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })));
 			// Active
 			motionPatternDictionary[EnemyState.Active] = new MotionPattern();
 			motionPatternDictionary[EnemyState.Active].MotionList = new List<MotionElement> {
-						new MotionElement(new Motion(new ActionMethod(Stay), 0, 0, 0, 0), 30, new AnimationPattern(0)),
-						new MotionElement(new Motion(new ActionMethod(GoForward), 1, 0, 0, 0), 72, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })),
+						new MotionElement(new Motion(Stay, 0, 0, 0, 0), 30, new AnimationPattern(0)),
+						new MotionElement(new Motion(GoForward, 1, 0, 0, 0), 72, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })),
 
-						new MotionElement(new Motion(new ActionMethod(Chase), 1, 0, 0, 0), 1,new AnimationPattern(0)),
+						new MotionElement(new Motion(Chase, 1, 0, 0, 0), 1,new AnimationPattern(0)),
 
-						new MotionElement(new Motion(new ActionMethod(Stay), 0, 0, 0, 0), 10,new AnimationPattern(0)),
-						new MotionElement(new Motion(new ActionMethod(Stay), 0, 0, 0, 0), 35,new AnimationPattern(new int[,]{ {2,30},{3,5} })),
-						new MotionElement(new Motion(new ActionMethod(AimThrowParabolicApple), 1, 0, 0, 0), 1, new AnimationPattern(0)),
-						new MotionElement(new Motion(new ActionMethod(Stay), 0, 0, 0, 0), 60,new AnimationPattern(0)),
+						new MotionElement(new Motion(Stay, 0, 0, 0, 0), 10,new AnimationPattern(0)),
+						new MotionElement(new Motion(Stay, 0, 0, 0, 0), 35,new AnimationPattern(new int[,]{ {2,30},{3,5} })),
+						new MotionElement(new Motion(AimThrowParabolicApple, 1, 0, 0, 0), 1, new AnimationPattern(0)),
+						new MotionElement(new Motion(Stay, 0, 0, 0, 0), 60,new AnimationPattern(0)),
 
-						new MotionElement(new Motion(new ActionMethod(Chase), 1, 0, 0, 0), 96, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })),
+						new MotionElement(new Motion(Chase, 1, 0, 0, 0), 96, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })),
 			};
 			Initialize();
 		}

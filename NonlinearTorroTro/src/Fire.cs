@@ -25,7 +25,7 @@ namespace Nonlinear.TorroTro
 			motionPatternDictionary[EnemyState.Idle] = new MotionPattern();
 			motionPatternDictionary[EnemyState.Idle].MotionList = new List<MotionElement>
 			{
-				new MotionElement(new Motion(new ActionMethod(Stay),0,0,0,0),60,new AnimationPattern(0))
+				new MotionElement(new Motion(Stay,0,0,0,0),60,new AnimationPattern(0))
 			};
 			// Active
 			motionPatternDictionary[EnemyState.Active] = new MotionPattern();
@@ -34,18 +34,18 @@ namespace Nonlinear.TorroTro
 			// Drift carrying the motion that follows.
 			ai.MotionList = new List<MotionElement>
 			{
-				new MotionElement(new Motion(new ActionMethod(Drift),0,0,0,0),119,new AnimationPattern(0)),
+				new MotionElement(new Motion(Drift,0,0,0,0),119,new AnimationPattern(0)),
 
-				new MotionElement(new Motion(new ActionMethod(JumpErratically),0,0,0,0), 1, new AnimationPattern(0)),
-				new MotionElement(new Motion(new ActionMethod(Drift),0,0,0,0),89,new AnimationPattern(0)),
+				new MotionElement(new Motion(JumpErratically,0,0,0,0), 1, new AnimationPattern(0)),
+				new MotionElement(new Motion(Drift,0,0,0,0),89,new AnimationPattern(0)),
 
-				new MotionElement(new Motion(new ActionMethod(JumpChase),2.0f,-4.0f,0,0), 1, new AnimationPattern(0)),
-				new MotionElement(new Motion(new ActionMethod(Drift),0,0,0,0),149,new AnimationPattern(0)),
+				new MotionElement(new Motion(JumpChase,2.0f,-4.0f,0,0), 1, new AnimationPattern(0)),
+				new MotionElement(new Motion(Drift,0,0,0,0),149,new AnimationPattern(0)),
 
-				new MotionElement(new Motion(new ActionMethod(JumpErratically),0,0,0,0), 1, new AnimationPattern(0)),
-				new MotionElement(new Motion(new ActionMethod(Drift),0,0,0,0),59,new AnimationPattern(0)),
+				new MotionElement(new Motion(JumpErratically,0,0,0,0), 1, new AnimationPattern(0)),
+				new MotionElement(new Motion(Drift,0,0,0,0),59,new AnimationPattern(0)),
 
-				new MotionElement(new Motion(new ActionMethod(JumpChase),1,-2.0f,0,0), 1, new AnimationPattern(0))
+				new MotionElement(new Motion(JumpChase,1,-2.0f,0,0), 1, new AnimationPattern(0))
 
 			};
 			Initialize();

@@ -25,10 +25,10 @@ namespace Nonlinear.TorroTro
 			// returns to its start; keep them equal or the plant drifts.
 			motionPatternDictionary[EnemyState.Idle].MotionList = new List<MotionElement>
 			{
-				new MotionElement(new Motion(new ActionMethod(Stay),0,0,0,0),90,new AnimationPattern(0)),
-				new MotionElement(new Motion(new ActionMethod(GoLeft), 0.5f, 0, 0, 0), 192, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 16 }, { 0, 15 } })),
-				new MotionElement(new Motion(new ActionMethod(Stay),0,0,0,0),120,new AnimationPattern(0)),
-				new MotionElement(new Motion(new ActionMethod(GoRight), 0.5f, 0, 0, 0), 192, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 16 }, { 0, 15 } }))
+				new MotionElement(new Motion(Stay,0,0,0,0),90,new AnimationPattern(0)),
+				new MotionElement(new Motion(GoLeft, 0.5f, 0, 0, 0), 192, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 16 }, { 0, 15 } })),
+				new MotionElement(new Motion(Stay,0,0,0,0),120,new AnimationPattern(0)),
+				new MotionElement(new Motion(GoRight, 0.5f, 0, 0, 0), 192, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 16 }, { 0, 15 } }))
 			};
 			Initialize();
 		}

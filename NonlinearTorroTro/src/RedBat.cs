@@ -21,23 +21,23 @@ namespace Nonlinear.TorroTro
 			maxHitPoint = 1;
 			motionPatternDictionary[EnemyState.Idle] = new MotionPattern();
 			motionPatternDictionary[EnemyState.Idle].MotionList = new List<MotionElement> {
-				new MotionElement(new Motion(new ActionMethod(Stay),0,0,0,0),60,new AnimationPattern(new int[,] { { 0, 16 }, { 1, 16 } })),
+				new MotionElement(new Motion(Stay,0,0,0,0),60,new AnimationPattern(new int[,] { { 0, 16 }, { 1, 16 } })),
 			};
 			motionPatternDictionary[EnemyState.Active] = new MotionPattern();
 			MotionPattern m = motionPatternDictionary[EnemyState.Active];
 			m.MotionList = new List<MotionElement> {
-				new MotionElement(new Motion(new ActionMethod(Stay),0,0,0,0),60,new AnimationPattern(new int[,] { { 0, 16 }, { 1, 16 } })),
-				new MotionElement(new Motion(new ActionMethod(ChaseParabolically),4.0f,8.0f,-0.5f,0),33,new AnimationPattern(0)),
-				new MotionElement(new Motion(new ActionMethod(Stay),0,0,0,0),1+Base.Randomizer.Next(120),new AnimationPattern(new int[,] { { 0, 16 }, { 1, 16 } })),
-				new MotionElement(new Motion(new ActionMethod(ChaseParabolically),4.0f,8.0f,-0.5f,0),33,new AnimationPattern(0)),
+				new MotionElement(new Motion(Stay,0,0,0,0),60,new AnimationPattern(new int[,] { { 0, 16 }, { 1, 16 } })),
+				new MotionElement(new Motion(ChaseParabolically,4.0f,8.0f,-0.5f,0),33,new AnimationPattern(0)),
+				new MotionElement(new Motion(Stay,0,0,0,0),1+Base.Randomizer.Next(120),new AnimationPattern(new int[,] { { 0, 16 }, { 1, 16 } })),
+				new MotionElement(new Motion(ChaseParabolically,4.0f,8.0f,-0.5f,0),33,new AnimationPattern(0)),
 			};
 			motionPatternDictionary[EnemyState.Hurt] = new MotionPattern();
 			// Hurt knocks the bat back 4 per frame for 8 frames (32 in total), holds 48 frames,
 			// then drifts forward slowly.
 			motionPatternDictionary[EnemyState.Hurt].MotionList = new List<MotionElement> {
-				new MotionElement(new Motion(new ActionMethod(GoBackward),4,0,0,0),8,new AnimationPattern(0)),
-				new MotionElement(new Motion(new ActionMethod(Stay),0,0,0,0),48,new AnimationPattern(0)),
-				new MotionElement(new Motion(new ActionMethod(GoForward),0.5f,0,0,0),64,new AnimationPattern(new int[,] { { 0, 8 }, { 1, 8 } })),
+				new MotionElement(new Motion(GoBackward,4,0,0,0),8,new AnimationPattern(0)),
+				new MotionElement(new Motion(Stay,0,0,0,0),48,new AnimationPattern(0)),
+				new MotionElement(new Motion(GoForward,0.5f,0,0,0),64,new AnimationPattern(new int[,] { { 0, 8 }, { 1, 8 } })),
 			};
 			Initialize();
 		}

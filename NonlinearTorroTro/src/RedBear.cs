@@ -27,35 +27,35 @@ namespace Nonlinear.TorroTro
 			MotionPattern ai = motionPatternDictionary[EnemyState.Idle];
 			ai.MotionList = new List<MotionElement>();
 			// Same idle route as Bear, and it also nets to zero.
-			ai.MotionList.Add(new MotionElement(new Motion(new ActionMethod(Stay), 0, 0, 0, 0), 60, new AnimationPattern(0)));
-			ai.MotionList.Add(new MotionElement(new Motion(new ActionMethod(GoLeft), 1, 0, 0, 0), 72, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })));
-			ai.MotionList.Add(new MotionElement(new Motion(new ActionMethod(Stay), 0, 0, 0, 0), 30, new AnimationPattern(0)));
-			ai.MotionList.Add(new MotionElement(new Motion(new ActionMethod(GoRight), 1, 0, 0, 0), 24, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })));
-			ai.MotionList.Add(new MotionElement(new Motion(new ActionMethod(Stay), 0, 0, 0, 0), 60, new AnimationPattern(0)));
-			ai.MotionList.Add(new MotionElement(new Motion(new ActionMethod(GoLeft), 1, 0, 0, 0), 24, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })));
-			ai.MotionList.Add(new MotionElement(new Motion(new ActionMethod(Stay), 0, 0, 0, 0), 80, new AnimationPattern(0)));
-			ai.MotionList.Add(new MotionElement(new Motion(new ActionMethod(GoRight), 1, 0, 0, 0), 72, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })));
+			ai.MotionList.Add(new MotionElement(new Motion(Stay, 0, 0, 0, 0), 60, new AnimationPattern(0)));
+			ai.MotionList.Add(new MotionElement(new Motion(GoLeft, 1, 0, 0, 0), 72, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })));
+			ai.MotionList.Add(new MotionElement(new Motion(Stay, 0, 0, 0, 0), 30, new AnimationPattern(0)));
+			ai.MotionList.Add(new MotionElement(new Motion(GoRight, 1, 0, 0, 0), 24, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })));
+			ai.MotionList.Add(new MotionElement(new Motion(Stay, 0, 0, 0, 0), 60, new AnimationPattern(0)));
+			ai.MotionList.Add(new MotionElement(new Motion(GoLeft, 1, 0, 0, 0), 24, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })));
+			ai.MotionList.Add(new MotionElement(new Motion(Stay, 0, 0, 0, 0), 80, new AnimationPattern(0)));
+			ai.MotionList.Add(new MotionElement(new Motion(GoRight, 1, 0, 0, 0), 72, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })));
 			motionPatternDictionary[EnemyState.Active] = new MotionPattern();
 			motionPatternDictionary[EnemyState.Active].MotionList = new List<MotionElement> {
-						new MotionElement(new Motion(new ActionMethod(Stay), 0, 0, 0, 0), 30, new AnimationPattern(0)),
-						new MotionElement(new Motion(new ActionMethod(GoForward), 1, 0, 0, 0), 72, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })),
+						new MotionElement(new Motion(Stay, 0, 0, 0, 0), 30, new AnimationPattern(0)),
+						new MotionElement(new Motion(GoForward, 1, 0, 0, 0), 72, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })),
 
-						new MotionElement(new Motion(new ActionMethod(Chase), 1, 0, 0, 0), 1,new AnimationPattern(0)),
+						new MotionElement(new Motion(Chase, 1, 0, 0, 0), 1,new AnimationPattern(0)),
 
-						new MotionElement(new Motion(new ActionMethod(Stay), 0, 0, 0, 0), 10,new AnimationPattern(0)),
-						new MotionElement(new Motion(new ActionMethod(Stay), 0, 0, 0, 0), 35,new AnimationPattern(new int[,]{ {2,30},{3,5} })),
-						new MotionElement(new Motion(new ActionMethod(AimThrowParabolicApple), -1, 0, 0, 0), 1, new AnimationPattern(0)),
-						new MotionElement(new Motion(new ActionMethod(Stay), 0, 0, 0, 0), 60,new AnimationPattern(0)),
+						new MotionElement(new Motion(Stay, 0, 0, 0, 0), 10,new AnimationPattern(0)),
+						new MotionElement(new Motion(Stay, 0, 0, 0, 0), 35,new AnimationPattern(new int[,]{ {2,30},{3,5} })),
+						new MotionElement(new Motion(AimThrowParabolicApple, -1, 0, 0, 0), 1, new AnimationPattern(0)),
+						new MotionElement(new Motion(Stay, 0, 0, 0, 0), 60,new AnimationPattern(0)),
 
-						new MotionElement(new Motion(new ActionMethod(Chase), 1, 0, 0, 0), 96, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })),
+						new MotionElement(new Motion(Chase, 1, 0, 0, 0), 96, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 12 }, { 0, 11 } })),
 			};
 			motionPatternDictionary[EnemyState.Hurt] = new MotionPattern();
 			// Knockback covers 4×8 = 32, followed by a 48-frame stun and then a slow approach at
 			// 0.5.
 			motionPatternDictionary[EnemyState.Hurt].MotionList = new List<MotionElement> {
-				new MotionElement(new Motion(new ActionMethod(GoBackward),4,0,0,0),8,new AnimationPattern(0)),
-				new MotionElement(new Motion(new ActionMethod(Stay),0,0,0,0),48,new AnimationPattern(0)),
-				new MotionElement(new Motion(new ActionMethod(GoForward),0.5f,0,0,0),64,new AnimationPattern(new int[,] { { 0, 8 }, { 1, 8 } })),
+				new MotionElement(new Motion(GoBackward,4,0,0,0),8,new AnimationPattern(0)),
+				new MotionElement(new Motion(Stay,0,0,0,0),48,new AnimationPattern(0)),
+				new MotionElement(new Motion(GoForward,0.5f,0,0,0),64,new AnimationPattern(new int[,] { { 0, 8 }, { 1, 8 } })),
 			};
 			Initialize();
 		}

@@ -24,18 +24,18 @@ namespace Nonlinear.TorroTro
 			motionPatternDictionary[EnemyState.Idle] = new MotionPattern();
 			motionPatternDictionary[EnemyState.Idle].MotionList = new List<MotionElement>
 			{
-				new MotionElement(new Motion(new ActionMethod(Stay),0,0,0,0),90,new AnimationPattern(0)),
-				new MotionElement(new Motion(new ActionMethod(GoLeft), 0.025f, 0, 0, 0), 192, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 24 }, { 0, 23 } })),
-				new MotionElement(new Motion(new ActionMethod(Stay),0,0,0,0),30,new AnimationPattern(0)),
-				new MotionElement(new Motion(new ActionMethod(ScatterParabolicApples),5,3.5f,0,0),1,new AnimationPattern(0)),
-				new MotionElement(new Motion(new ActionMethod(Stay),0,0,0,0),120,new AnimationPattern(0)),
-				new MotionElement(new Motion(new ActionMethod(GoRight), 0.025f, 0, 0, 0), 192, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 24 }, { 0, 23 } }))
+				new MotionElement(new Motion(Stay,0,0,0,0),90,new AnimationPattern(0)),
+				new MotionElement(new Motion(GoLeft, 0.025f, 0, 0, 0), 192, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 24 }, { 0, 23 } })),
+				new MotionElement(new Motion(Stay,0,0,0,0),30,new AnimationPattern(0)),
+				new MotionElement(new Motion(ScatterParabolicApples,5,3.5f,0,0),1,new AnimationPattern(0)),
+				new MotionElement(new Motion(Stay,0,0,0,0),120,new AnimationPattern(0)),
+				new MotionElement(new Motion(GoRight, 0.025f, 0, 0, 0), 192, new AnimationPattern(new int[,] { { 0, 1 }, { 1, 24 }, { 0, 23 } }))
 			};
 			motionPatternDictionary[EnemyState.Hurt] = new MotionPattern();
 			motionPatternDictionary[EnemyState.Hurt].MotionList = new List<MotionElement>
 			{
-				new MotionElement(new Motion(new ActionMethod(ScatterParabolicApples),6,6,0,0),1,new AnimationPattern(1)),
-				new MotionElement(new Motion(new ActionMethod(Stay),0,0,0,0),119,new AnimationPattern(0))
+				new MotionElement(new Motion(ScatterParabolicApples,6,6,0,0),1,new AnimationPattern(1)),
+				new MotionElement(new Motion(Stay,0,0,0,0),119,new AnimationPattern(0))
 			};
 			Initialize();
 		}

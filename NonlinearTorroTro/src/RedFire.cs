@@ -24,28 +24,28 @@ namespace Nonlinear.TorroTro
 			motionPatternDictionary[EnemyState.Idle] = new MotionPattern();
 			motionPatternDictionary[EnemyState.Idle].MotionList = new List<MotionElement>
 			{
-				new MotionElement(new Motion(new ActionMethod(Stay),0,0,0,0),60,new AnimationPattern(0))
+				new MotionElement(new Motion(Stay,0,0,0,0),60,new AnimationPattern(0))
 			};
 			// Active
 			motionPatternDictionary[EnemyState.Active] = new MotionPattern();
 			MotionPattern ai = motionPatternDictionary[EnemyState.Active];
 			ai.MotionList = new List<MotionElement>
 			{
-				new MotionElement(new Motion(new ActionMethod(Drift),0,0,0,0),119,new AnimationPattern(0)),
+				new MotionElement(new Motion(Drift,0,0,0,0),119,new AnimationPattern(0)),
 
-				new MotionElement(new Motion(new ActionMethod(JumpErratically),0,0,0,0), 1, new AnimationPattern(0)),
-				new MotionElement(new Motion(new ActionMethod(Drift),0,0,0,0),89,new AnimationPattern(0)),
+				new MotionElement(new Motion(JumpErratically,0,0,0,0), 1, new AnimationPattern(0)),
+				new MotionElement(new Motion(Drift,0,0,0,0),89,new AnimationPattern(0)),
 
-				new MotionElement(new Motion(new ActionMethod(SummonRedFire),x,y,0,1),1,new AnimationPattern(0)),
+				new MotionElement(new Motion(SummonRedFire,x,y,0,1),1,new AnimationPattern(0)),
 
-				new MotionElement(new Motion(new ActionMethod(JumpChase),2.0f,-4.0f,0,0), 1, new AnimationPattern(0)),
+				new MotionElement(new Motion(JumpChase,2.0f,-4.0f,0,0), 1, new AnimationPattern(0)),
 				
-				new MotionElement(new Motion(new ActionMethod(Drift),0,0,0,0),1+Base.Randomizer.Next(189),new AnimationPattern(0)),
+				new MotionElement(new Motion(Drift,0,0,0,0),1+Base.Randomizer.Next(189),new AnimationPattern(0)),
 
-				new MotionElement(new Motion(new ActionMethod(JumpErratically),0,0,0,0), 1, new AnimationPattern(0)),
-				new MotionElement(new Motion(new ActionMethod(Drift),0,0,0,0),59,new AnimationPattern(0)),
+				new MotionElement(new Motion(JumpErratically,0,0,0,0), 1, new AnimationPattern(0)),
+				new MotionElement(new Motion(Drift,0,0,0,0),59,new AnimationPattern(0)),
 
-				new MotionElement(new Motion(new ActionMethod(JumpChase),1,-2.0f,0,0), 1, new AnimationPattern(0))
+				new MotionElement(new Motion(JumpChase,1,-2.0f,0,0), 1, new AnimationPattern(0))
 
 			};
 			Initialize();

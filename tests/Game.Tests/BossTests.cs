@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Nonlinear.TorroTro {
 
-	/// <summary>G11: the boss stage, from the intro event through the five phases to the ending.</summary>
+	/// <summary>The boss stage, from the intro event through the five phases to the ending.</summary>
 	[Collection("Game")]
 	public class BossTests {
 

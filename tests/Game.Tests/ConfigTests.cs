@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Nonlinear.TorroTro {
 
-	/// <summary>G3: the config screen's changes, saved on leaving and read by the next start.</summary>
+	/// <summary>The config screen's changes, saved on leaving and read by the next start.</summary>
 	[Collection("Game")]
 	public class ConfigTests {
 

@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Nonlinear.TorroTro {
 
-	/// <summary>G4 to G10: a stage played through the key bindings, frame by frame as Base runs it.</summary>
+	/// <summary>A stage played through the key bindings, frame by frame as Base runs it.</summary>
 	[Collection("Game")]
 	public class StageSceneTests {
 

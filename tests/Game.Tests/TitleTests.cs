@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Nonlinear.TorroTro {
 
-	/// <summary>G1, G2, G9's Continue: the title's cursor and its four choices.</summary>
+	/// <summary>The title's cursor and its four choices.</summary>
 	[Collection("Game")]
 	public class TitleTests {
 

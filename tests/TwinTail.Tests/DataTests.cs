@@ -14,7 +14,7 @@ namespace TwinTail.Tests
             return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", name);
         }
 
-        // T1: a WAV and an Ogg load into their AudioData with format, size and samples.
+        // A WAV and an Ogg load into their AudioData with format, size and samples.
         [Fact]
         public void GetAudioData_LoadsWaveAndOgg()
         {
@@ -46,7 +46,7 @@ namespace TwinTail.Tests
             Assert.Throws<ArgumentException>(() => Util.GetAudioData(new MemoryStream(new byte[16])));
         }
 
-        // T2: decoded Ogg as a Stream: length, read, seek, position; reading into an offset lands there.
+        // Decoded Ogg as a Stream: length, read, seek, position; reading into an offset lands there.
         [Fact]
         public void OggDecodeStream_ReadsSeeksAndKeepsPosition()
         {
@@ -68,7 +68,7 @@ namespace TwinTail.Tests
             }
         }
 
-        // T2: the looping stream goes back to its loop point at the end and keeps reading.
+        // The looping stream goes back to its loop point at the end and keeps reading.
         [Fact]
         public void OggDecodeStream_Looping_ContinuesFromLoopPoint()
         {
@@ -83,7 +83,7 @@ namespace TwinTail.Tests
             }
         }
 
-        // T3 and the end slips: blocks cover the data exactly, the last one holds all that remains; only
+        // Blocks cover the data exactly, the last one holds all that remains; only
         // a request past the end fails.
         [Fact]
         public void AudioBufferSeeker_BlocksCoverDataAndSeek()

@@ -91,7 +91,7 @@ namespace TwinTail.Tests
             Assert.False(voice.IsPlaying);
         }
 
-        // T4: one engine per GetAudioDevice until released, then a new one; a second release does nothing.
+        // One engine per GetAudioDevice until released, then a new one; a second release does nothing.
         [Fact]
         public void AudioDevice_OneEngineUntilReleased()
         {
@@ -106,7 +106,7 @@ namespace TwinTail.Tests
             AudioDevice.ReleaseAudioDevice();
         }
 
-        // T5: plays once at its volume and stops itself; a forced restart plays it again from the top,
+        // Plays once at its volume and stops itself; a forced restart plays it again from the top,
         // an unforced start while playing is ignored.
         [Fact]
         public void SoundVoice_PlaysOnce_ForcedStopRestarts()
@@ -138,7 +138,7 @@ namespace TwinTail.Tests
             Assert.InRange(runs[1], 0.18, 0.22);
         }
 
-        // T6: a loop keeps playing past the end until StopLoop; Resume pauses in place, Stop rewinds.
+        // A loop keeps playing past the end until StopLoop; Resume pauses in place, Stop rewinds.
         [Fact]
         public void StreamVoice_LoopsUntilStopLoop_ResumeKeepsPlace()
         {
@@ -188,7 +188,7 @@ namespace TwinTail.Tests
         {
         }
 
-        // T7: an effect in the chain gets the float format and the voice's samples in place; a fade
+        // An effect in the chain gets the float format and the voice's samples in place; a fade
         // follows its voice's Times.
         [Fact]
         public void Effects_ProcessThePlayingVoice()
@@ -233,7 +233,7 @@ namespace TwinTail.Tests
             Assert.InRange(Runs(faded)[0], 0.06, 0.12);
         }
 
-        // T8: a submix voice is made in the engine with its input channels and sample rate.
+        // A submix voice is made in the engine with its input channels and sample rate.
         [Fact]
         public void SubmixVoice_MadeWithItsInputFormat()
         {

@@ -52,15 +52,14 @@ namespace TwinTail.Effects
                     rate = (this.FadeEndGain - this.FadeStartGain) / (fadeEnd - fadeStart) * (currentTime - fadeStart) + this.FadeStartGain;
                 }
             }
-            int num = data.Length;
             int i = 0;
-            if (0 < num)
+            if (0 < data.Length)
             {
                 do
                 {
                     data[i] = data[i] * rate;
                     i++;
-                } while (i < num);
+                } while (i < data.Length);
             }
         }
     }
